@@ -1,0 +1,11 @@
+namespace ObbeRio.Model.Cameras
+{
+    public enum EPanCameraDirection
+    {
+        unspecified = 0,
+        upstart, upstop,
+        downstart, downstop,
+        leftstart, leftstop,
+        rightstart, rightstop
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObbeRio.Model.EventArguments
+{
+    public enum EControlDeviceAction
+    {
+        Control,
+        Dialog,
+        Error
+    }
+}

@@ -1,0 +1,14 @@
+namespace ObbeRio.Model.EventArguments
+{
+    public enum EDeviceListClickActionType
+    {
+        Information,
+        ShowControls,
+        Refresh,
+        DragDrop,
+        Menu,
+        NewWidget,
+        Location1,
+        Location2
+    }
+}

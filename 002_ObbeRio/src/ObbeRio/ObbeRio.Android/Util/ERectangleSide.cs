@@ -1,0 +1,10 @@
+namespace ObbeRio.Droid
+{
+	public enum ERectangleSide
+	{
+		Left,
+		Top,
+		Right,
+		Bottom
+	}
+}

@@ -1,0 +1,30 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Support.V7.Widget;
+using Android.Views;
+using Android.Widget;
+using ObbeRio.Model;
+using ObbeRio.Model.EventArguments;
+using ObbeRio.ViewModel.Devices;
+
+namespace ObbeRio.Droid.Devices.Views
+{
+    internal class AssociatedDefaultDeviceViewHolder : AssociatedDeviceViewHolder
+    {
+        public AssociatedDefaultDeviceViewHolder(View itemView) : base(itemView)
+        {
+            NameText = itemView.FindViewById<TextView>(Resource.Id.device_name);
+            StatusText = itemView.FindViewById<TextView>(Resource.Id.device_status_text);
+            StatusImage = itemView.FindViewById<ImageView>(Resource.Id.device_status_image);
+
+            View.Click += (sender, e) =>
+            {
+                OnClick(EDeviceListClickActionType.Information);
+            };
+
+            View.LongClick += OnMenuClick;
+        }
+    }
+}
