@@ -248,7 +248,7 @@ namespace ObbeRio.Model.Data
 		public async Task ConnectToSystemAsync(HsmSystem system, HsUser user)
 		{
 
-			if (system.Url == "https://connected2.bravobex.com/")
+			if (system.Url == HsmSystem.MyHsRelayUrl)
 			{
 				if (system.IsOnSameLan)
 				{

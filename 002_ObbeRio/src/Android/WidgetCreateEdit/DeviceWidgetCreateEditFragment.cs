@@ -8,6 +8,7 @@ using Android.Widget;
 using ObbeRio.Droid.Devices;
 using ObbeRio.Droid.Devices.Data;
 using ObbeRio.Droid.Util;
+using ObbeRio.Util;
 using ObbeRio.ViewModel.Dashboards;
 using ObbeRio.ViewModel.Events;
 

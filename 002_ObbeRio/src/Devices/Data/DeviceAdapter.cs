@@ -151,18 +151,20 @@ namespace ObbeRio.Droid.Devices.Data
         {
             switch (args.Action)
             {
-                case EDeviceListClickActionType.InformationDisplay:
+                case EDeviceListClickActionType.Information:
+                case EDeviceListClickActionType.AssociatedDevices:
                     HideList();
                     ShowDeviceInformation?.Invoke(this, args.DeviceRef);
                     break;
-                case EDeviceListClickActionType.WidgetCreation:
+                case EDeviceListClickActionType.NewWidget:
                     CreateNewWidget?.Invoke(this, args.DeviceRef);
                     break;
-                case EDeviceListClickActionType.ControlDisplay:
+                case EDeviceListClickActionType.ShowControls:
+                case EDeviceListClickActionType.MusicControls:
                     ShowDeviceControls?.Invoke(this, args.DeviceRef);
                     break;
-                case EDeviceListClickActionType.FilterList:
-                case EDeviceListClickActionType.FilterClear:
+                case EDeviceListClickActionType.Location1:
+                case EDeviceListClickActionType.Location2:
                     FilterChange?.Invoke(sender, args);
                     break;
                 default:

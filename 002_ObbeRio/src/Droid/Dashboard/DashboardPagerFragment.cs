@@ -21,6 +21,8 @@ using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 namespace ObbeRio.Droid.Dashboard
 {
+    using Util = ObbeRio.Util;
+
     public class DashboardPagerFragment : Fragment, TabLayout.IOnTabSelectedListener, TextToSpeech.IOnInitListener
     {
         public static DashboardPagerFragment NewInstance(Action openDrawerAction)
@@ -278,7 +280,7 @@ namespace ObbeRio.Droid.Dashboard
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
-            if (requestCode == SPEECH_REQUEST_OK && resultCode == (int)Result.Ok)
+            if (requestCode == SPEECH_REQUEST_OK && resultCode == (int)Android.App.Result.Ok)
             {
                 IList<string> voiceResults = data.GetStringArrayListExtra("android.speech.extra.RESULTS");
                 Util.HsLog.Log(this, "Voice Command: " + voiceResults[0]);

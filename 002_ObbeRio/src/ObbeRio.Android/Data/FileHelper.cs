@@ -10,6 +10,8 @@ using Newtonsoft.Json;
 using File = Java.IO.File;
 using FileNotFoundException = System.IO.FileNotFoundException;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ObbeRio.Droid.Data.FileHelper))]
+
 namespace ObbeRio.Droid.Data
 {
     public class FileHelper : IFileHelper

@@ -17,7 +17,6 @@ namespace ObbeRio.Droid.Main
     using DeviceList;
     using Dashboard;
     using EventList;
-    using First_Use;
     using Firebase.Analytics;
     using ObbeRio.ViewModel;
     using Help;

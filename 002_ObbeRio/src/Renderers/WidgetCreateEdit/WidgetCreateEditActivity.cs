@@ -6,7 +6,6 @@ using Android.Support.V4.Content;
 using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
-using ObbeRio.Drawables;
 using ObbeRio.Droid.Util;
 using ObbeRio.Model;
 using ObbeRio.Model.Cameras;
@@ -115,22 +114,22 @@ namespace ObbeRio.Droid.WidgetCreateEdit
                     return;
                 }
 
-                if (ViewModel.Type == Model.EWidgetType.DEVICE)
+                if (ViewModel.Type == Model.EWidgetType.Device)
                 {
                     var vm = new CreateEditDeviceWidgetViewModel(ViewModel.Widget as DeviceWidget);
                     Fragment = DeviceWidgetCreateEditFragment.NewInstance(vm);
                 }
-                else if (ViewModel.Type == EWidgetType.THERMOSTAT)
+                else if (ViewModel.Type == EWidgetType.Thermostat)
                 {
                     var vm = new CreateEditThermostatWidgetViewModel(ViewModel.Widget as DeviceWidget);
                     Fragment = ThermostatWidgetCreateEditFragment.NewInstance(vm);
                 }
-                else if (ViewModel.Type == EWidgetType.CAMERA)
+                else if (ViewModel.Type == EWidgetType.Camera)
                 {
                     var vm = new CreateEditCameraWidgetViewModel(ViewModel.Widget as CameraWidget);
                     Fragment = CameraWidgetCreateEditFragment.NewInstance(vm);
                 }
-                else if (ViewModel.Type == EWidgetType.EVENT)
+                else if (ViewModel.Type == EWidgetType.Event)
                 {
                     var vm = new EventWidgetViewModel(ViewModel.Widget as EventWidget);
                     Fragment = EventWidgetCreateEditFragment.NewInstance(vm);
@@ -153,7 +152,7 @@ namespace ObbeRio.Droid.WidgetCreateEdit
 
                     ViewModel = new CreateEditWidgetViewModel(type);
 
-                    if (type == Model.EWidgetType.DEVICE)
+                    if (type == Model.EWidgetType.Device)
                     {
                         var vm = new CreateEditDeviceWidgetViewModel(deviceRef);
                         Fragment = DeviceWidgetCreateEditFragment.NewInstance(vm);
@@ -166,7 +165,7 @@ namespace ObbeRio.Droid.WidgetCreateEdit
                 }
                 else if (eventId != -1) // Creating event widget
                 {
-                    ViewModel = new CreateEditWidgetViewModel(Model.EWidgetType.EVENT);
+                    ViewModel = new CreateEditWidgetViewModel(Model.EWidgetType.Event);
 
                     var hsEvent = new HsEvent(eventName, eventId);
                     var vm = new EventWidgetViewModel(hsEvent);
@@ -174,7 +173,7 @@ namespace ObbeRio.Droid.WidgetCreateEdit
                 }
                 else if (cameraId.IsNotEmpty())
                 {
-                    ViewModel = new CreateEditWidgetViewModel(Model.EWidgetType.CAMERA);
+                    ViewModel = new CreateEditWidgetViewModel(Model.EWidgetType.Camera);
 
                     var vm = new CreateEditCameraWidgetViewModel(cameraId);
                     Fragment = CameraWidgetCreateEditFragment.NewInstance(vm);
@@ -211,11 +210,11 @@ namespace ObbeRio.Droid.WidgetCreateEdit
 
                 ViewModel.Widget = Fragment.GetWidgetData();
 
-                if (ViewModel.Mode == Model.EWidgetMode.NEW)
+                if (ViewModel.Mode == Model.EWidgetMode.Create)
                 {
                     ViewModel.CreateWidget();
                 }
-                else if (ViewModel.Mode == Model.EWidgetMode.EDIT)
+                else if (ViewModel.Mode == Model.EWidgetMode.Edit)
                 {
                     ViewModel.SaveWidget();
                 }

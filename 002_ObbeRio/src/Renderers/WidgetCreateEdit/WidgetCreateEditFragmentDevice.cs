@@ -2,7 +2,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using ObbeRio.Droid.Util;
-using ObbeRio.Framework.Rest;
 using ObbeRio.Model;
 using ObbeRio.Model.Devices;
 using ObbeRio.ViewModel.Dashboards;

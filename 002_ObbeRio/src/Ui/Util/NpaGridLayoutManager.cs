@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Support.V7.Widget;
 using Android.Util;
 using Android.Views;
-using ObbeRio.Devices.ViewModel;
 using ObbeRio.ViewModel.Devices;
 
 namespace ObbeRio.Droid.Util

@@ -18,7 +18,10 @@ namespace ObbeRio.Model.Data
 {
     public static class BravoBexApi
     {
-        public const string MyHsUrl = "https://connect.example/";
+        /// <summary>
+        /// MyHS account service; OBBERIO_MYHS_URL points it (and the relay, HsmSystem.MyHsRelayUrl) elsewhere
+        /// </summary>
+        public static readonly string MyHsUrl = HsmSystem.GetMyHsUrl("https://connect.example/");
         private const string RequiredHsVersion = "3.0.0.470";
 
         private const string UrlPostControl = "{0}JSON";

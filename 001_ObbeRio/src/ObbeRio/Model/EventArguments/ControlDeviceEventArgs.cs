@@ -4,6 +4,7 @@ namespace ObbeRio.Model.EventArguments
     {
         Control,
         Dialog,
-        Error
+        Error,
+        Color
     }
 }

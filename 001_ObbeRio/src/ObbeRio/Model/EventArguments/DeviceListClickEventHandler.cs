@@ -9,6 +9,10 @@ namespace ObbeRio.Model.EventArguments
         Menu,
         NewWidget,
         Location1,
-        Location2
+        Location2,
+        AssociatedDevices,
+        MusicControls,
+        Notifications,
+        Triggers
     }
 }

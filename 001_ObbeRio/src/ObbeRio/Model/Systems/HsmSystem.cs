@@ -21,13 +21,18 @@ namespace ObbeRio.Model.Systems
         [JsonIgnore]
         public string DisplayName { get { return string.IsNullOrWhiteSpace(FriendlyName) ? string.IsNullOrWhiteSpace(LocalIp) ? Url : LocalIp : FriendlyName; } }
 
-        [JsonIgnore]
-        public string Url { get; set; } = "https://connected2.example/";
+        /// <summary>
+        /// MyHS relay to the system; OBBERIO_MYHS_URL points it elsewhere
+        /// </summary>
+        public static readonly string MyHsRelayUrl = GetMyHsUrl("https://connected2.example/");
 
         [JsonIgnore]
-        public bool IsConnectionLocal { get { return ( Url != "https://connected2.example/" ) && IsOnSameLan; } }
+        public string Url { get; set; } = MyHsRelayUrl;
+
         [JsonIgnore]
-        public bool IsConnectedDirectly { get { return ( Url != "https://connected2.example/" ) && (string.IsNullOrWhiteSpace(WanIp)); } }
+        public bool IsConnectionLocal { get { return ( Url != MyHsRelayUrl ) && IsOnSameLan; } }
+        [JsonIgnore]
+        public bool IsConnectedDirectly { get { return ( Url != MyHsRelayUrl ) && (string.IsNullOrWhiteSpace(WanIp)); } }
 
         [JsonProperty]
         public string Location1Label { get; set; } = "";
@@ -52,6 +57,15 @@ namespace ObbeRio.Model.Systems
         {
         }
        
+        /// <summary>
+        /// The MyHS URL from OBBERIO_MYHS_URL, else the given default
+        /// </summary>
+        public static string GetMyHsUrl(string defaultUrl)
+        {
+            string url = Environment.GetEnvironmentVariable("OBBERIO_MYHS_URL");
+            return string.IsNullOrWhiteSpace(url) ? defaultUrl : url.TrimEnd('/') + "/";
+        }
+
         public string GetFirstLocationLabel()
         {
             return IsLocation1First ? Location1Label : Location2Label;
@@ -94,7 +108,7 @@ namespace ObbeRio.Model.Systems
             {
                 HsLog.Log(this, e.Source);
                 HsLog.Log(this, e.Message);
-                Url = "https://connected2.example/";
+                Url = MyHsRelayUrl;
                 throw;
             }
         }
@@ -107,7 +121,7 @@ namespace ObbeRio.Model.Systems
 
         public void UseMyHs()
         {
-            Url = "https://connected2.example/";
+            Url = MyHsRelayUrl;
         }
 
         public void UpdateSettings( HsmSystem newSystem )

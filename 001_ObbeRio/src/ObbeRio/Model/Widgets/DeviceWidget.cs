@@ -1,6 +1,8 @@
+using ObbeRio.Model.Data;
 using ObbeRio.Model.Devices;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ObbeRio.Model.Widgets
 {
@@ -29,6 +31,20 @@ namespace ObbeRio.Model.Widgets
 
         [JsonIgnore]
         public bool IsPrimaryDeviceSet { get { return (( !string.IsNullOrEmpty(PrimaryDeviceRef)) && (PrimaryDeviceRef != "-1") ); } }
+
+        /// <summary>
+        /// Columns of the control grid: the last column the control pairs of the primary device (else the device) reach
+        /// </summary>
+        [JsonIgnore]
+        public int ControlColumnCount
+        {
+            get
+            {
+                var deviceMap = BravoBexDataStore.Instance.DeviceMap;
+                HsDevice controlDevice = IsPrimaryDeviceSet && deviceMap.ContainsKey(PrimaryDeviceRef) ? deviceMap[PrimaryDeviceRef] : Device;
+                return controlDevice?.ControlPairs.Select(c => c.ControlLocColumn + c.ControlLocColumnSpan - 1).DefaultIfEmpty(1).Max(c => c < 1 ? 1 : c) ?? 1;
+            }
+        }
 
         public DeviceWidget(int columnSpan, int rowSpan, HsDevice device) : base(columnSpan, rowSpan)
         {

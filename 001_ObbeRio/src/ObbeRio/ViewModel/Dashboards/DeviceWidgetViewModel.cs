@@ -90,11 +90,9 @@ namespace ObbeRio.ViewModel.Dashboards
 
             StatusDevicesAdapterViewModel =
                 new AssociatedDeviceDataAdapterViewModel(Device.Ref, PrimaryDeviceRef,
-                    AssociatedDeviceDataAdapterViewModel.EAssociatedDeviceViewType.StatusBar)
-                {
-                    IsBatteryVisible = true,
-                    IsCentralSceneVisible = true
-                };
+                    AssociatedDeviceDataAdapterViewModel.EAssociatedDeviceViewType.StatusBar,
+                    isBatteryVisible: true,
+                    isCentralSceneVisible: true);
 
             // Store names and locations in case the server object changes
             SourceName = base.DeviceNameLabel;
@@ -158,11 +156,9 @@ namespace ObbeRio.ViewModel.Dashboards
 
             StatusDevicesAdapterViewModel =
                 new AssociatedDeviceDataAdapterViewModel(Device.Ref, PrimaryDeviceRef,
-                    AssociatedDeviceDataAdapterViewModel.EAssociatedDeviceViewType.StatusBar)
-                {
-                    IsBatteryVisible = true,
-                    IsCentralSceneVisible = true
-                };
+                    AssociatedDeviceDataAdapterViewModel.EAssociatedDeviceViewType.StatusBar,
+                    isBatteryVisible: true,
+                    isCentralSceneVisible: true);
 
             // Store names and locations in case the server object changes
             SourceName = base.DeviceNameLabel;
@@ -200,7 +196,7 @@ namespace ObbeRio.ViewModel.Dashboards
 
             if (IsStatusTextVisible)
             {
-                return base.StatusLabel;
+                return StatusLabel;
             }
 
             return IsLocationVisible ? LocationLabel : null;
@@ -268,11 +264,9 @@ namespace ObbeRio.ViewModel.Dashboards
 
             StatusDevicesAdapterViewModel =
                 new AssociatedDeviceDataAdapterViewModel(Device.Ref, PrimaryDeviceRef,
-                    AssociatedDeviceDataAdapterViewModel.EAssociatedDeviceViewType.StatusBar)
-                {
-                    IsBatteryVisible = true,
-                    IsCentralSceneVisible = true
-                };
+                    AssociatedDeviceDataAdapterViewModel.EAssociatedDeviceViewType.StatusBar,
+                    isBatteryVisible: true,
+                    isCentralSceneVisible: true);
         }
 
         protected void OnWidgetStatusImageLoad()

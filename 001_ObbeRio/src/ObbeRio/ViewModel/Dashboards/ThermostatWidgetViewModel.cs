@@ -38,10 +38,10 @@ namespace ObbeRio.ViewModel.Dashboards
             IsLocationVisible = Widget.ShowLocation1 || Widget.ShowLocation2;
             IsStatusTextVisible = Widget.ShowStatusText;
             IsStatusImageVisible = Widget.ShowStatusImage;
-            IsStatusBarVisible = Widget.ShowRelatedDevices && Widget.RowSpan > 1;
+            IsStatusBarVisible = Widget.ShowRelatedDevices && Widget.RowSpan > 1 && base.IsStatusBarVisible;
             IsTempControlVisible = Widget.ShowControls && Widget.RowSpan > 1;
-            IsModeControlGridVisible = Widget.ShowModeControls && Widget.RowSpan > 1;
-            IsFanModeControlGridVisible = Widget.ShowFanModeControls && Widget.RowSpan > 1;
+            IsModeControlGridVisible = Widget.ShowModeControls && Widget.RowSpan > 1 && base.IsModeControlGridVisible;
+            IsFanModeControlGridVisible = Widget.ShowFanModeControls && Widget.RowSpan > 1 && base.IsFanModeControlGridVisible;
 
             DeviceNameLabel = Widget.Name;
             LocationLabel = Widget.GetLocationLabel();
@@ -72,10 +72,10 @@ namespace ObbeRio.ViewModel.Dashboards
             IsLocationVisible = Widget.ShowLocation1 || Widget.ShowLocation2;
             IsStatusTextVisible = Widget.ShowStatusText;
             IsStatusImageVisible = Widget.ShowStatusImage;
-            IsStatusBarVisible = Widget.ShowRelatedDevices;
+            IsStatusBarVisible = Widget.ShowRelatedDevices && base.IsStatusBarVisible;
             IsTempControlVisible = Widget.ShowControls;
-            IsModeControlGridVisible = Widget.ShowModeControls;
-            IsFanModeControlGridVisible = Widget.ShowFanModeControls;
+            IsModeControlGridVisible = Widget.ShowModeControls && base.IsModeControlGridVisible;
+            IsFanModeControlGridVisible = Widget.ShowFanModeControls && base.IsFanModeControlGridVisible;
 
             DeviceNameLabel = Widget.Name;
             LocationLabel = Widget.GetLocationLabel();

@@ -30,9 +30,12 @@ namespace ObbeRio.ViewModel.Devices
         public event EventHandler<int> DeviceRemove;
 
         public AssociatedDeviceDataAdapterViewModel(string rootDeviceRef, string primaryDeviceRef,
-            EAssociatedDeviceViewType viewType)
+            EAssociatedDeviceViewType viewType, bool isBatteryVisible = false, bool isCentralSceneVisible = false, bool isFanModeDeviceVisible = false)
         {
             ViewType = viewType;
+            IsBatteryVisible = isBatteryVisible;
+            IsCentralSceneVisible = isCentralSceneVisible;
+            IsFanModeDeviceVisible = isFanModeDeviceVisible;
             List<string> deviceRefs;
             switch (viewType)
             {

@@ -9,6 +9,7 @@ namespace ObbeRio.ViewModel.Devices
         public DeviceControlDialogViewModel(string deviceRef) : base(deviceRef, true)
         {
             DataStore.DeviceDataRefreshed += OnDeviceDataRefreshed;
+            IsInitialized = true;
         }
 
         public new void Dispose()

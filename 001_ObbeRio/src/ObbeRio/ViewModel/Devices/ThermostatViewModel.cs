@@ -187,15 +187,13 @@ namespace ObbeRio.ViewModel.Devices
                 FanModeControlDevice = null;
 
             }
-           if (AssociatedDevices.Count(d => d.IsStatusDevice && d.HasStatusImage && d.Ref != BatteryDevice?.Ref && d.Ref != FanModeStatusDevice?.Ref && d.Ref != ModeStatusDevice?.Ref) >= 1)
+           if (AssociatedDevices.Count(d => d.IsStatusDevice && d.HasStatusImage && d.Ref != BatteryDeviceRef && d.Ref != FanModeStatusDevice?.Ref && d.Ref != ModeStatusDevice?.Ref) >= 1)
             {
                 IsStatusDeviceListVisible = true;
                 IsStatusBarVisible = true;
-                StatusDevicesAdapterViewModel = new AssociatedDeviceDataAdapterViewModel(Device.Ref, ModeStatusDevice?.Ref, AssociatedDeviceDataAdapterViewModel.EAssociatedDeviceViewType.StatusBar)
-                {
-                    IsBatteryVisible = true,
-                    IsFanModeDeviceVisible = true
-                };
+                StatusDevicesAdapterViewModel = new AssociatedDeviceDataAdapterViewModel(Device.Ref, ModeStatusDevice?.Ref, AssociatedDeviceDataAdapterViewModel.EAssociatedDeviceViewType.StatusBar,
+                    isBatteryVisible: true,
+                    isFanModeDeviceVisible: true);
             }
             DataStore.ImageUpdated += OnImageUpdated;
         }

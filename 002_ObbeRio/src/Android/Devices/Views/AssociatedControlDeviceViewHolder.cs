@@ -31,7 +31,7 @@ namespace ObbeRio.Droid.Devices.Views
                 catch (InvalidOperationException ex)
                 {
                     this.Log(ex.Message);
-                    OnClick(EDeviceListClickActionType.Control);
+                    OnClick(EDeviceListClickActionType.ShowControls);
                 }
             };
             Layout.LongClick += OnMenuClick;

@@ -4,7 +4,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using ObbeRio.Model;
-using ObbeRio.Model.Device;
 using ObbeRio.Model.EventArguments;
 using ObbeRio.Util;
 using ObbeRio.ViewModel.Devices;
@@ -110,7 +109,7 @@ namespace ObbeRio.Droid.Devices.Views
                 switch (args.Item.ItemId)
                 {
                     case Resource.Id.action_controls:
-                        OnClick(EDeviceListClickActionType.Control);
+                        OnClick(EDeviceListClickActionType.ShowControls);
                         break;
 
                     case Resource.Id.action_notifications:
@@ -122,7 +121,7 @@ namespace ObbeRio.Droid.Devices.Views
                         break;
 
                     case Resource.Id.action_settings:
-                        OnClick(EDeviceListClickActionType.Settings);
+                        OnClick(EDeviceListClickActionType.Information);
                         break;
                 }
             };

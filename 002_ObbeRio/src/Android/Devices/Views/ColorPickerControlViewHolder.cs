@@ -23,7 +23,8 @@ namespace ObbeRio.Droid.Devices.Views
                 {
                     DeviceRef = ViewModel.Ref,
                     ControlAction = EControlDeviceAction.Color,
-                    ControlValue = ViewModel.Control.ControlValue
+                    ControlValue = ViewModel.Control.ControlValue,
+                    Value = Model.Data.BravoBexDataStore.Instance.DeviceMap.TryGetValue(ViewModel.Ref, out var device) ? device.Value : 0
                 });
         }
     }

@@ -8,7 +8,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using ObbeRio.Droid.Devices.Data;
-using ObbeRio.Droid.Devices.Dialogs;
 using ObbeRio.Droid.Util;
 using ObbeRio.Model.EventArguments;
 using ObbeRio.Util;
@@ -313,7 +312,7 @@ namespace ObbeRio.Droid.Devices.Views
             Click?.Invoke(this, new DeviceListClickEventArgs()
             {
                 DeviceRef = deviceRef,
-                Action = EDeviceListClickActionType.Controls
+                Action = EDeviceListClickActionType.ShowControls
             });
         }
 
@@ -322,7 +321,7 @@ namespace ObbeRio.Droid.Devices.Views
             Click?.Invoke(this, new DeviceListClickEventArgs()
             {
                 DeviceRef = deviceRef,
-                Action = EDeviceListClickActionType.NavigateToWidget
+                Action = EDeviceListClickActionType.NewWidget
             });
         }
 
@@ -362,16 +361,16 @@ namespace ObbeRio.Droid.Devices.Views
                         OnClick(EDeviceListClickActionType.Information);
                         break;
                     case Resource.Id.menu_new_widget:
-                        OnClick(EDeviceListClickActionType.NavigateToWidget);
+                        OnClick(EDeviceListClickActionType.NewWidget);
                         break;
                     case Resource.Id.menu_associated_devices:
                         OnClick(EDeviceListClickActionType.AssociatedDevices);
                         break;
                     case Resource.Id.menu_goto_location1:
-                        OnClick(EDeviceListClickActionType.NavigateToLocation1);
+                        OnClick(EDeviceListClickActionType.Location1);
                         break;
                     case Resource.Id.menu_goto_location2:
-                        OnClick(EDeviceListClickActionType.NavigateToLocation2);
+                        OnClick(EDeviceListClickActionType.Location2);
                         break;
                 }
             };

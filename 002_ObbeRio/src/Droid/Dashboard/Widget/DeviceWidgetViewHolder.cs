@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 using Android.Support.Constraints;
 using Android.Graphics;
 
-namespace ObbeRio.Droid.Dashboard.Widget
+namespace ObbeRio.Droid.Dashboard
 {
     public class DeviceWidgetViewHolder : WidgetViewHolder
     {

@@ -1,7 +1,7 @@
 using Android.Graphics;
 using Android.Views;
 
-namespace ObbeRio.Droid.Dashboard.Widget
+namespace ObbeRio.Droid.Dashboard
 {
     public class WidgetDragShadowBuilder : View.DragShadowBuilder
     {

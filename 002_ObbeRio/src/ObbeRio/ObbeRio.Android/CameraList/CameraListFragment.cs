@@ -27,7 +27,6 @@ using Android.Graphics.Drawables;
 using ObbeRio.Model.Cameras;
 using ObbeRio.Util;
 using ObbeRio.ViewModel.Cameras;
-using ObbeRio.ViewModel.Widgets;
 using ObbeRio.Droid.Util;
 using ObbeRio.Droid.CameraDetails;
 using static Android.Support.V7.Widget.Toolbar;

@@ -13,7 +13,6 @@ using ObbeRio.Droid.Main;
 using ObbeRio.Util;
 using ObbeRio.ViewModel.Dashboards;
 using static Android.Support.V7.Widget.Toolbar;
-using ObbeRio.Model.Dashboards;
 using Toolbar = Android.Support.V7.Widget.Toolbar;
 using AlertDialog = Android.Support.V7.App.AlertDialog;
 

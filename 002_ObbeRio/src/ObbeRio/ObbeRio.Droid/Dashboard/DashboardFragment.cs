@@ -91,7 +91,7 @@ namespace ObbeRio.Droid.Dashboard
             CellGrid = view.FindViewById<FrameLayout>(Resource.Id.layout_dashboard_cells);
 
             ResizeContainer = inflater.Inflate(Resource.Layout.layout_resize, null, false) as RelativeLayout;
-            ResizeBorder = ResizeContainer.FindViewById(Resource.Id.resize_border);
+            ResizeBorder = ResizeContainer.FindViewById(Resource.Id.ResizePanelBorder);
             CellGrid.AddView(ResizeContainer);
             var layoutParams = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             layoutParams.SetMargins(0, 0, 0, 0);
@@ -325,7 +325,7 @@ namespace ObbeRio.Droid.Dashboard
             {
                 if (deviceWidget.Type == EWidgetType.Thermostat)
                 {
-                    StartActivity(DeviceDetail.DeviceDetailActivity.NewInstance(Activity, (deviceWidget.Device as BravoBexDeviceBase).Ref));
+                    StartActivity(DeviceDetail.DeviceDetailActivity.NewInstance(Activity, (deviceWidget.Device as BravoBexDevice).Ref));
                     return;
                 }
 
@@ -629,7 +629,7 @@ namespace ObbeRio.Droid.Dashboard
             HsLog.Log(this, "Determining widget type");
             if (widget is DeviceWidget deviceWidget)
             {
-                if (deviceWidget.Type == EWidgetType.Control)
+                if (deviceWidget.Type == EWidgetType.Device)
                 {
                     if (widget.ColumnSpan == 1)
                     {

@@ -7,12 +7,11 @@ using Android.Runtime;
 using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
-using ObbeRio.DataServices;
 using Android.Support.V7.Widget;
 using ObbeRio.Model.Systems;
 using ObbeRio.ViewModel;
 
-namespace ObbeRio.Droid
+namespace ObbeRio.Droid.Help
 {
     [Activity(ParentActivity = typeof(Main.MainActivity))]
     public class HelpActivity : AppCompatActivity

@@ -101,5 +101,10 @@ namespace ObbeRio.ViewModel.Devices
         {
             DataStore.RefreshDeviceByRefAsync(DeviceRef);
         }
+
+        public void SelectPrimaryDevice(string primaryDeviceRef)
+        {
+            DataStore.UpdateDevicePrimaryByRef(DeviceRef, primaryDeviceRef);
+        }
     }
 }

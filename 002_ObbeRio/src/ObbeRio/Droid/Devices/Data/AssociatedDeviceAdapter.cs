@@ -29,7 +29,7 @@ namespace ObbeRio.Droid.Devices.Data
         {
             switch (ViewModel.ViewType)
             {
-                case AssociatedDeviceDataAdapterViewModel.EAssociatedDeviceViewType.Control:
+                case AssociatedDeviceDataAdapterViewModel.EAssociatedDeviceViewType.ControlGrid:
                     var deviceView = LayoutInflater.From(parent.Context)
                         .Inflate(Resource.Layout.device_list_associated_control_device, parent, false);
                     var controlDevice = new AssociatedControlDeviceViewHolder(deviceView);
@@ -84,10 +84,14 @@ namespace ObbeRio.Droid.Devices.Data
                     DeviceInformation?.Invoke(this, args.DeviceRef);
                     DeviceClick?.Invoke(this, args.DeviceRef);
                     break;
-                case EDeviceListClickActionType.NavigateToWidget:
+                case EDeviceListClickActionType.Notifications:
+                case EDeviceListClickActionType.Triggers:
+                    DeviceInformation?.Invoke(this, args.DeviceRef);
+                    break;
+                case EDeviceListClickActionType.NewWidget:
                     DeviceNewWidget?.Invoke(this, args.DeviceRef);
                     break;
-                case EDeviceListClickActionType.Controls:
+                case EDeviceListClickActionType.ShowControls:
                     DeviceControls?.Invoke(this, args.DeviceRef);
                     break;
             }

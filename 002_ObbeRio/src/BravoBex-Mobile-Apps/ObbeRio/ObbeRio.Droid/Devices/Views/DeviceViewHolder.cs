@@ -341,16 +341,16 @@ namespace ObbeRio.Droid.Devices.Views
                         OnClick(EDeviceListClickActionType.NewWidget);
                         break;
                     case Resource.Id.actions_quick_controls:
-                        OnClick(EDeviceListClickActionType.Controls);
+                        OnClick(EDeviceListClickActionType.ShowControls);
                         break;
                     case Resource.Id.actions_music_controls:
                         OnClick(EDeviceListClickActionType.MusicControls);
                         break;
                     case Resource.Id.actions_go_to_loc_1:
-                        OnClick(EDeviceListClickActionType.GoToLoc1);
+                        OnClick(EDeviceListClickActionType.Location1);
                         break;
                     case Resource.Id.actions_go_to_loc_2:
-                        OnClick(EDeviceListClickActionType.GoToLoc2);
+                        OnClick(EDeviceListClickActionType.Location2);
                         break;
                 }
             };
@@ -363,7 +363,7 @@ namespace ObbeRio.Droid.Devices.Views
             Click?.Invoke(this, new DeviceListClickEventArgs
             {
                 DeviceRef = deviceRef,
-                Action = EDeviceListClickActionType.Controls
+                Action = EDeviceListClickActionType.ShowControls
             });
         }
 

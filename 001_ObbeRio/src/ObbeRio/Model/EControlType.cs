@@ -1,0 +1,36 @@
+namespace ObbeRio.Model
+{
+    /// <summary>
+    /// How a control pair is shown; sent by the system as its name (or number)
+    /// </summary>
+    public enum EControlType
+    {
+        Empty = 0,
+        NotSpecified = 1,
+        Values = 2,
+        SingleTextFromList = 3,
+        Button = 5,
+        ValuesRange = 6,
+        ValuesRangeSlider = 7,
+        TextBoxNumber = 9,
+        TextBoxString = 10,
+        RadioOption = 11,
+        ButtonScript = 12,
+        ColorPicker = 13,
+
+        // names the Android app's control adapters use
+        Unused = 20,
+        Status = 21,
+        StringList = 22,
+        Label = 23,
+        ButtonSetOne = 24,
+        ButtonSetMulti = 25,
+        ButtonSetInput = 26,
+        Preset = 27,
+        Range = 28,
+        Link = 29,
+        NavButton = 30,
+        NavLink = 31,
+        ValueInput = 32
+    }
+}

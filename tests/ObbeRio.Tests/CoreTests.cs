@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using ObbeRio.Model;
+using ObbeRio.Model.ControlTypes;
+using ObbeRio.Model.Devices;
+using ObbeRio.Model.Systems;
+using ObbeRio.ViewModel;
+using Xunit;
+
+namespace ObbeRio.Tests
+{
+    [Collection("DataStore")]
+    public class CoreTests
+    {
+        [Theory]
+        [InlineData("", "secret", true)]
+        [InlineData("demo", " ", false)]
+        public async void LoginWithAnEmptyFieldRaisesTheErrorAndMarksTheField(string username, string password, bool usernameIsWrong)
+        {
+            using (var login = new LoginViewModel())
+            {
+                Exception error = null;
+                login.Error += (sender, e) => error = e;
+
+                await login.LoginAsync(username, password, false);
+
+                Assert.NotNull(error);
+                Assert.Equal(usernameIsWrong, login.UsernameError != null);
+                Assert.Equal(!usernameIsWrong, login.PasswordError != null);
+                Assert.False(login.IsBusy);
+            }
+        }
+
+        private static HsDevice Device(EDeviceRelationship relationship, int deviceApi = 0, int deviceType = 0, params EControlType[] controls)
+        {
+            var device = new HsDevice { Ref = "1", Relationship = relationship, Value = 0 };
+            device.DeviceType = new BravoBexDeviceType { Device_API = deviceApi, Device_Type = deviceType };
+            double value = 0;
+            foreach (var control in controls)
+            {
+                device.ControlPairs.Add(new ControlPair { ControlType = control, ControlValue = value });
+                value += 100;
+            }
+            return device;
+        }
+
+        [Fact]
+        public void DeviceRulesClassifyRootChildAndStandaloneDevices()
+        {
+            var root = Device(EDeviceRelationship.ParentRoot);
+            var child = Device(EDeviceRelationship.Child);
+            child.AssociatedDevices = new[] { "7" };
+            var standalone = Device(EDeviceRelationship.Standalone, controls: EControlType.Button);
+
+            Assert.True(root.IsRootDevice && root.IsTopLevelDevice && !root.IsStandaloneDevice);
+            Assert.True(child.IsChildDevice && !child.IsTopLevelDevice && child.ParentDeviceRef == "7");
+            Assert.True(standalone.IsStandaloneDevice && standalone.IsTopLevelDevice);
+            Assert.True(standalone.IsControlDevice && !standalone.IsStatusDevice);
+            Assert.True(root.IsStatusDevice && !root.IsControlDevice);
+        }
+
+        [Fact]
+        public void DeviceRulesFindBatteriesThermostatsAndToggles()
+        {
+            Assert.True(Device(EDeviceRelationship.Child, deviceType: (int)BravoBexDeviceType.RootDeviceType.Battery).IsBatteryDevice);
+            Assert.False(Device(EDeviceRelationship.Child).IsBatteryDevice);
+            Assert.True(Device(EDeviceRelationship.ParentRoot, deviceApi: 0x10).IsThermostat);
+            Assert.False(Device(EDeviceRelationship.Child, deviceApi: 0x10).IsThermostat);
+
+            var toggle = Device(EDeviceRelationship.Standalone, controls: new[] { EControlType.Button, EControlType.Button });
+            Assert.True(toggle.IsToggleSwitch);
+            Assert.Equal(100, toggle.GetOppositeToggleControlValue());
+            toggle.Value = 100;
+            Assert.Equal(0, toggle.GetOppositeToggleControlValue());
+            Assert.False(Device(EDeviceRelationship.Standalone, controls: new[] { EControlType.Button, EControlType.ValuesRangeSlider }).IsToggleSwitch);
+        }
+
+        [Fact]
+        public void SystemConnectionTypeFollowsTheUrlAndLan()
+        {
+            var system = new HsmSystem("1") { LocalIp = "10.0.0.2", WanIp = "1.2.3.4", DetectedWanIp = "1.2.3.4" };
+            Assert.False(system.IsConnectionLocal || system.IsConnectedDirectly);
+
+            system.UseLocalIp();
+            Assert.True(system.IsConnectionLocal);
+            Assert.False(system.IsConnectedDirectly);
+
+            system.WanIp = "";
+            Assert.True(system.IsConnectedDirectly);
+            Assert.False(system.IsConnectionLocal);
+
+            system.UseMyHs();
+            Assert.False(system.IsConnectionLocal || system.IsConnectedDirectly);
+        }
+    }
+}
