@@ -38,6 +38,8 @@ namespace ObbeRio.Server
             Home = home;
             Url = url;
             Listener.Prefixes.Add(url);
+            // The MyHS URLs point at localhost, so that the relay differs from the direct-login URL
+            Listener.Prefixes.Add(url.Replace("127.0.0.1", "localhost"));
             Listener.Start();
             Task.Run(ListenAsync);
         }
