@@ -12,7 +12,8 @@ namespace Java.IO
 
 		public File(string parent, string child)
 		{
-			Path = parent == null ? child : System.IO.Path.Combine(parent, child);
+			// as in Java, the child is taken relative to the parent even when it starts with a separator
+			Path = parent == null ? child : System.IO.Path.Join(parent, child);
 		}
 
 		public File(File parent, string child) : this(parent?.Path, child)
