@@ -535,6 +535,10 @@ namespace Android.App
 			{
 				dialog.Dismiss();
 			}
+			foreach (HostMessage message in Messages.Where(message => message.Kind != "toast" && message.Activity == activity))
+			{
+				message.IsShown = false;
+			}
 			DeliverResultOf(activity);
 			activity.PerformLifecycle(ActivityLifecycle.Destroyed);
 		}
@@ -746,7 +750,7 @@ namespace Android.App
 		// A toast or snackbar appears ("toast" / "snackbar"); a snackbar may carry an action button.
 		public static HostMessage ShowMessage(string kind, string text, string actionText, Action action)
 		{
-			HostMessage message = new HostMessage(kind, text, actionText, action);
+			HostMessage message = new HostMessage(kind, text, actionText, action) { Activity = CurrentActivity };
 			lock (gate)
 			{
 				foreach (HostMessage shown in messages.Where(shown => shown.Kind == kind))
@@ -1108,6 +1112,9 @@ namespace Android.App
 		public Action Action { get; internal set; }
 
 		public bool IsShown { get; internal set; } = true;
+
+		// The activity on screen when it appeared (a snackbar goes away with it; a toast outlives it).
+		public Activity Activity { get; internal set; }
 
 		public override string ToString()
 		{
