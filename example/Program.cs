@@ -19,8 +19,9 @@ namespace ObbeRio.Example
   item LIST N [ID]                  tap item N of the list LIST (or the view ID inside it); longitem LIST N [ID]
   button positive|negative|neutral  press a button of the dialog
   pick N                            pick item N of the dialog's list
-  touch ID down|move|up             touch the view
-  drop ID                           drop what is being dragged on the view
+  touch ID down|move|up [X Y]       touch the view (at X Y, in screen pixels)
+  drop ID [X Y]                     drop what is being dragged on the view (at X Y inside it)
+  slide ID N                        drag the seek bar's thumb to N
   action                            press the action of the snackbar
   speak PHRASE                      hand back a speech result
   back                              press Back
@@ -107,11 +108,16 @@ namespace ObbeRio.Example
                     Expect(AndroidHost.PickDialogItem(int.Parse(words[1])), "no such dialog item");
                     break;
                 case "touch":
-                    var action = words[2] == "down" ? MotionEventActions.Down : words[2] == "move" ? MotionEventActions.Move : MotionEventActions.Up;
-                    AndroidHost.Touch(View(words[1]), action);
+                    var touch = rest.Split(' ');
+                    var action = touch[1] == "down" ? MotionEventActions.Down : touch[1] == "move" ? MotionEventActions.Move : MotionEventActions.Up;
+                    AndroidHost.Touch(View(touch[0]), action, touch.Length > 3 ? float.Parse(touch[2]) : 0, touch.Length > 3 ? float.Parse(touch[3]) : 0);
                     break;
                 case "drop":
-                    Expect(AndroidHost.DropOn(View(words[1])), "nothing is dragged");
+                    var point = rest.Split(' ');
+                    Expect(AndroidHost.DropOn(View(point[0]), point.Length > 2 ? float.Parse(point[1]) : 0, point.Length > 2 ? float.Parse(point[2]) : 0), "nothing is dragged");
+                    break;
+                case "slide":
+                    AndroidHost.Run(() => ((SeekBar)View(words[1])).SlideTo(int.Parse(words[2])));
                     break;
                 case "action":
                     Expect(AndroidHost.PressMessageAction(), "no snackbar action");

@@ -207,7 +207,7 @@ namespace ObbeRio.Server
                         new JProperty("license", s["license"]),
                         new JProperty("friendly_name", s["friendly_name"]),
                         new JProperty("hslocalip", (bool)s["online"] ? Url.Substring("http://".Length).TrimEnd('/') : ""),
-                        new JProperty("hswanip", ""),
+                        new JProperty("hswanip", (string)s["wan_ip"] ?? ""),
                         new JProperty("detected_wan_ip", request.RemoteEndPoint.Address.ToString())))))));
             }
 

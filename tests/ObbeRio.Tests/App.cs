@@ -111,5 +111,18 @@ namespace ObbeRio.Tests
         }
 
         public static string Screen => AndroidHost.DescribeScreen();
+
+        /// <summary>
+        /// A restart: a new process keeps the home folder, but its data store has no user and no ended session
+        /// </summary>
+        public static void Restart()
+        {
+            BravoBexDataStore.Instance.StopDeviceRefreshLoop();
+            BravoBexDataStore.Instance.EndActiveSession();
+            BravoBexDataStore.Instance.UserData = null;
+            typeof(BravoBexDataStore).GetProperty(nameof(BravoBexDataStore.IsSessionEnded)).SetValue(BravoBexDataStore.Instance, false);
+            AndroidHost.Start(typeof(ObbeRio.Droid.HsMobileApp).Assembly);
+            Idle();
+        }
     }
 }

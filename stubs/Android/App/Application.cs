@@ -57,8 +57,6 @@ namespace Android.App
 		public SoftInput WindowSoftInputMode { get; set; }
 
 		public Type ParentActivity { get; set; }
-
-		public bool NoHistory { get; set; }
 	}
 
 	public enum Result

@@ -18,8 +18,6 @@ namespace Android.App
 
 		public bool IsShowing { get; private set; }
 
-		public bool Cancelable { get; private set; } = true;
-
 		public virtual string Title { get; set; }
 
 		public virtual string Message { get; set; }
@@ -28,8 +26,6 @@ namespace Android.App
 
 		// Whoever created the dialog (e.g. its DialogFragment), for the host's screen dump.
 		public object Owner { get; set; }
-
-		public event EventHandler ShowEvent;
 
 		public event EventHandler DismissEvent;
 
@@ -44,11 +40,6 @@ namespace Android.App
 		public virtual void SetTitle(string title)
 		{
 			Title = title;
-		}
-
-		public virtual void SetCancelable(bool flag)
-		{
-			Cancelable = flag;
 		}
 
 		public virtual void SetContentView(View view)
@@ -80,7 +71,6 @@ namespace Android.App
 			IsShowing = true;
 			OnStart();
 			AndroidHost.ShowDialog(this);
-			ShowEvent?.Invoke(this, EventArgs.Empty);
 		}
 
 		public virtual void Dismiss()
@@ -91,7 +81,8 @@ namespace Android.App
 			}
 			IsShowing = false;
 			AndroidHost.DismissDialog(this);
-			DismissEvent?.Invoke(this, EventArgs.Empty);
+			// as on a phone, the listeners hear of it from the queue
+			AndroidHost.Post(() => DismissEvent?.Invoke(this, EventArgs.Empty));
 		}
 
 		public virtual void Cancel()
@@ -100,7 +91,7 @@ namespace Android.App
 			{
 				return;
 			}
-			CancelEvent?.Invoke(this, EventArgs.Empty);
+			AndroidHost.Post(() => CancelEvent?.Invoke(this, EventArgs.Empty));
 			Dismiss();
 		}
 

@@ -21,20 +21,10 @@ namespace Android.Content
 		{
 			AndroidHost.StartActivity(intent, this as Activity, -1, null);
 		}
-
-		public virtual string GetString(int resId)
-		{
-			return Resources.GetString(resId);
-		}
 	}
 
 	public class ContextWrapper : Context
 	{
-		public ContextWrapper(Context baseContext)
-		{
-			BaseContext = baseContext;
-		}
-
 		protected ContextWrapper()
 		{
 		}
@@ -42,25 +32,20 @@ namespace Android.Content
 		protected ContextWrapper(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer)
 		{
 		}
-
-		public Context BaseContext { get; }
 	}
 
 	[Flags]
 	public enum ActivityFlags
 	{
-		NoHistory = 0x40000000,
 		SingleTop = 0x20000000,
 		NewTask = 0x10000000,
-		ClearTop = 0x04000000,
-		ClearTask = 0x00008000
+		ClearTop = 0x04000000
 	}
 
 	public class Intent : Java.Lang.Object
 	{
 		public const string ActionSendto = "android.intent.action.SENDTO";
 		public const string ActionView = "android.intent.action.VIEW";
-		public const string ActionSend = "android.intent.action.SEND";
 		public const string ExtraEmail = "android.intent.extra.EMAIL";
 		public const string ExtraSubject = "android.intent.extra.SUBJECT";
 		public const string ExtraText = "android.intent.extra.TEXT";
@@ -96,12 +81,6 @@ namespace Android.Content
 			return this;
 		}
 
-		public virtual Intent SetFlags(ActivityFlags flags)
-		{
-			Flags = flags;
-			return this;
-		}
-
 		public virtual Intent SetData(Android.Net.Uri data)
 		{
 			Data = data;
@@ -115,12 +94,6 @@ namespace Android.Content
 		}
 
 		public virtual Intent PutExtra(string name, int value)
-		{
-			Extras.Put(name, value);
-			return this;
-		}
-
-		public virtual Intent PutExtra(string name, bool value)
 		{
 			Extras.Put(name, value);
 			return this;
@@ -148,25 +121,10 @@ namespace Android.Content
 			return Extras.GetInt(name, defaultValue);
 		}
 
-		public virtual bool GetBooleanExtra(string name, bool defaultValue)
-		{
-			return Extras.GetBoolean(name, defaultValue);
-		}
-
-		public virtual string[] GetStringArrayExtra(string name)
-		{
-			return Extras.Get(name) as string[];
-		}
-
 		public virtual IList<string> GetStringArrayListExtra(string name)
 		{
 			object value = Extras.Get(name);
 			return value as IList<string> ?? (value as string[])?.ToList();
-		}
-
-		public virtual bool HasExtra(string name)
-		{
-			return Extras.ContainsKey(name);
 		}
 
 		// Every intent resolves: the stand-in phone has a mail client, a browser and a speech recogniser.

@@ -14,19 +14,9 @@ namespace Android.Content.Res
 
 		public virtual DisplayMetrics DisplayMetrics => DisplayMetrics.Screen;
 
-		public virtual string GetString(int id)
-		{
-			return ResourceCatalog.ResolveText("@string/" + NameOf("String", id));
-		}
-
 		public virtual int GetInteger(int id)
 		{
 			return int.Parse(ValueOf("integer", "Integer", id), CultureInfo.InvariantCulture);
-		}
-
-		public virtual bool GetBoolean(int id)
-		{
-			return bool.Parse(ValueOf("bool", "Boolean", id));
 		}
 
 		public virtual float GetDimension(int id)
@@ -89,7 +79,6 @@ namespace Android
 		{
 			public const int Black = 17170444;
 			public const int Transparent = 17170445;
-			public const int White = 17170443;
 		}
 
 		public sealed class Id

@@ -18,33 +18,9 @@ namespace Android.Graphics
 			this.argb = argb;
 		}
 
-		public Color(int r, int g, int b) : this(r, g, b, 255)
-		{
-		}
-
-		public Color(int r, int g, int b, int a)
-		{
-			argb = (a & 0xff) << 24 | (r & 0xff) << 16 | (g & 0xff) << 8 | (b & 0xff);
-		}
-
 		public static Color Transparent => new Color(0);
 
 		public static Color Black => new Color(unchecked((int)0xff000000));
-
-		public static Color White => new Color(unchecked((int)0xffffffff));
-
-		public byte A => (byte)(argb >> 24);
-
-		public byte R => (byte)(argb >> 16);
-
-		public byte G => (byte)(argb >> 8);
-
-		public byte B => (byte)argb;
-
-		public int ToArgb()
-		{
-			return argb;
-		}
 
 		// "#RGB", "#ARGB", "#RRGGBB" or "#AARRGGBB".
 		public static Color ParseColor(string colorString)
@@ -100,15 +76,6 @@ namespace Android.Graphics
 
 	public class Point : Java.Lang.Object
 	{
-		public Point()
-		{
-		}
-
-		public Point(int x, int y)
-		{
-			Set(x, y);
-		}
-
 		public int X { get; set; }
 
 		public int Y { get; set; }
@@ -131,24 +98,6 @@ namespace Android.Graphics
 			Set(left, top, right, bottom);
 		}
 
-		public int Left { get; set; }
-
-		public int Top { get; set; }
-
-		public int Right { get; set; }
-
-		public int Bottom { get; set; }
-
-		public int Width()
-		{
-			return Right - Left;
-		}
-
-		public int Height()
-		{
-			return Bottom - Top;
-		}
-
 		public void Set(int left, int top, int right, int bottom)
 		{
 			Left = left;
@@ -156,6 +105,14 @@ namespace Android.Graphics
 			Right = right;
 			Bottom = bottom;
 		}
+
+		public int Left { get; set; }
+
+		public int Top { get; set; }
+
+		public int Right { get; set; }
+
+		public int Bottom { get; set; }
 	}
 
 	public class ColorFilter : Java.Lang.Object
@@ -174,10 +131,6 @@ namespace Android.Graphics
 			}
 
 			public static Mode Multiply { get; } = new Mode("MULTIPLY");
-
-			public static Mode SrcIn { get; } = new Mode("SRC_IN");
-
-			public static Mode SrcAtop { get; } = new Mode("SRC_ATOP");
 
 			public override string ToString()
 			{
@@ -218,13 +171,6 @@ namespace Android.Graphics
 
 		// The drawable resource it came from, 0 when decoded from bytes.
 		public int ResourceId { get; }
-
-		public bool IsRecycled { get; private set; }
-
-		public void Recycle()
-		{
-			IsRecycled = true;
-		}
 	}
 
 	public class BitmapFactory : Java.Lang.Object
@@ -411,17 +357,10 @@ namespace Android.Graphics.Drawables
 
 		public Color StrokeColor { get; private set; }
 
-		public Color Color { get; private set; }
-
 		public virtual void SetStroke(int width, Color color)
 		{
 			StrokeWidth = width;
 			StrokeColor = color;
-		}
-
-		public virtual void SetColor(int argb)
-		{
-			Color = new Color(argb);
 		}
 	}
 }

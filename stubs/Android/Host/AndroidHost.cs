@@ -23,7 +23,6 @@ namespace Android.App
 	{
 		private static readonly object gate = new object();
 		private static readonly Queue<Action> readyWork = new Queue<Action>();
-		private static readonly List<(long due, long order, Action work)> delayedWork = new List<(long, long, Action)>();
 		private static readonly AutoResetEvent workArrived = new AutoResetEvent(false);
 		private static readonly Stopwatch clock = Stopwatch.StartNew();
 		private static readonly UiSynchronizationContext uiContext = new UiSynchronizationContext();
@@ -33,9 +32,7 @@ namespace Android.App
 		private static readonly List<HostMessage> messages = new List<HostMessage>();
 		private static readonly List<Intent> outsideIntents = new List<Intent>();
 		private static readonly List<ResultRequest> resultRequests = new List<ResultRequest>();
-		private static readonly List<string> spoken = new List<string>();
 		private static readonly List<Exception> unhandledExceptions = new List<Exception>();
-		private static long workOrder;
 		private static int pumpDepth;
 		private static int asyncVoidOperations;
 
@@ -95,14 +92,12 @@ namespace Android.App
 			lock (gate)
 			{
 				readyWork.Clear();
-				delayedWork.Clear();
 				activities.Clear();
 				dialogs.Clear();
 				popupWindows.Clear();
 				messages.Clear();
 				outsideIntents.Clear();
 				resultRequests.Clear();
-				spoken.Clear();
 				unhandledExceptions.Clear();
 				CurrentPopupMenu = null;
 				CurrentDrag = null;
@@ -125,23 +120,6 @@ namespace Android.App
 				readyWork.Enqueue(action);
 			}
 			workArrived.Set();
-		}
-
-		public static void PostDelayed(Action action, long delayMillis)
-		{
-			lock (gate)
-			{
-				delayedWork.Add((clock.ElapsedMilliseconds + Math.Max(0, delayMillis), workOrder++, action));
-			}
-			workArrived.Set();
-		}
-
-		public static void RemoveCallbacks(Action action)
-		{
-			lock (gate)
-			{
-				delayedWork.RemoveAll(item => item.work == action);
-			}
 		}
 
 		public static void RunOnUiThread(Action action)
@@ -183,7 +161,7 @@ namespace Android.App
 			RunUiThread();
 		}
 
-		// Runs queued work (and delayed work that is due) until none is ready; returns how many items ran.
+		// Runs queued work until none is ready; returns how many items ran.
 		public static int RunUiThread()
 		{
 			if (pumpDepth > 0 && IsUiThread)
@@ -256,12 +234,6 @@ namespace Android.App
 		{
 			lock (gate)
 			{
-				long now = clock.ElapsedMilliseconds;
-				foreach (var item in delayedWork.Where(item => item.due <= now).OrderBy(item => item.due).ThenBy(item => item.order).ToList())
-				{
-					delayedWork.Remove(item);
-					readyWork.Enqueue(item.work);
-				}
 				if (readyWork.Count > 0)
 				{
 					work = readyWork.Dequeue();
@@ -381,13 +353,6 @@ namespace Android.App
 			Type type = intent.Component;
 			ActivityAttribute attribute = type.GetCustomAttribute<ActivityAttribute>();
 			bool singleTop = intent.Flags.HasFlag(ActivityFlags.SingleTop) || attribute?.LaunchMode == Android.Content.PM.LaunchMode.SingleTop;
-			if (intent.Flags.HasFlag(ActivityFlags.ClearTask) && intent.Flags.HasFlag(ActivityFlags.NewTask))
-			{
-				foreach (Activity old in Activities.AsEnumerable().Reverse())
-				{
-					Destroy(old);
-				}
-			}
 			Activity top = CurrentActivity;
 			if (intent.Flags.HasFlag(ActivityFlags.ClearTop))
 			{
@@ -436,7 +401,7 @@ namespace Android.App
 			}
 			if (top != null && !top.IsDestroyed && !created.IsFinishing)
 			{
-				if (top.IsFinishing || top.Declaration?.NoHistory == true || top.Intent?.Flags.HasFlag(ActivityFlags.NoHistory) == true)
+				if (top.IsFinishing)
 				{
 					Destroy(top);
 				}
@@ -787,21 +752,6 @@ namespace Android.App
 			return true;
 		}
 
-		// ---- text to speech ----
-
-		public static IReadOnlyList<string> Spoken
-		{
-			get { lock (gate) { return spoken.ToList(); } }
-		}
-
-		internal static void Speak(string text)
-		{
-			lock (gate)
-			{
-				spoken.Add(text);
-			}
-		}
-
 		// ---- drag and drop ----
 
 		public static DragRecord CurrentDrag { get; private set; }
@@ -815,7 +765,8 @@ namespace Android.App
 			}
 		}
 
-		// The dragged shadow is dropped on the target: entered, location and drop go to it, then ended to every listener.
+		// The dragged shadow is dropped at (x, y) of the target: entered, location and drop go to the frontmost listening view
+		// under that point (the target itself when none), then ended to every listener.
 		public static bool DropOn(View target, float x = 0, float y = 0)
 		{
 			DragRecord drag = CurrentDrag;
@@ -823,6 +774,7 @@ namespace Android.App
 			{
 				return false;
 			}
+			target = DropTargetAt(target, ref x, ref y) ?? target;
 			bool result = false;
 			Run(() =>
 			{
@@ -832,6 +784,28 @@ namespace Android.App
 				EndDrag(drag, result);
 			});
 			return result;
+		}
+
+		// The frontmost visible view with a drag listener that contains the point, and the point in its own coordinates.
+		private static View DropTargetAt(View view, ref float x, ref float y)
+		{
+			for (int index = (view as ViewGroup)?.ChildCount - 1 ?? -1; index >= 0; index--)
+			{
+				View child = ((ViewGroup)view).GetChildAt(index);
+				float childX = x - child.Left;
+				float childY = y - child.Top;
+				if (child.Visibility == ViewStates.Visible && childX >= 0 && childY >= 0 && childX < child.Width && childY < child.Height)
+				{
+					View found = DropTargetAt(child, ref childX, ref childY);
+					if (found != null)
+					{
+						x = childX;
+						y = childY;
+						return found;
+					}
+				}
+			}
+			return view.HasDragListener ? view : null;
 		}
 
 		public static void CancelDrag()
@@ -919,10 +893,7 @@ namespace Android.App
 				Dialog dialog = CurrentDialog;
 				if (dialog != null)
 				{
-					if (dialog.Cancelable)
-					{
-						dialog.Cancel();
-					}
+					dialog.Cancel();
 					return;
 				}
 				CurrentActivity?.OnBackPressed();

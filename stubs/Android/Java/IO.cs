@@ -22,8 +22,6 @@ namespace Java.IO
 
 		public string Path { get; }
 
-		public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-
 		public string Name => System.IO.Path.GetFileName(Path.TrimEnd(System.IO.Path.DirectorySeparatorChar));
 
 		public File ParentFile
@@ -35,9 +33,9 @@ namespace Java.IO
 			}
 		}
 
-		public bool IsDirectory => Directory.Exists(Path);
+		private bool IsDirectory => Directory.Exists(Path);
 
-		public bool IsFile => System.IO.File.Exists(Path);
+		private bool IsFile => System.IO.File.Exists(Path);
 
 		public virtual bool Exists()
 		{
@@ -52,16 +50,6 @@ namespace Java.IO
 		public virtual bool Mkdirs()
 		{
 			if (Exists())
-			{
-				return false;
-			}
-			Directory.CreateDirectory(Path);
-			return true;
-		}
-
-		public virtual bool Mkdir()
-		{
-			if (Exists() || ParentFile == null || !ParentFile.IsDirectory)
 			{
 				return false;
 			}
@@ -110,11 +98,6 @@ namespace Java.IO
 			{
 			}
 			return false;
-		}
-
-		public virtual string[] List()
-		{
-			return IsDirectory ? System.Array.ConvertAll(Directory.GetFileSystemEntries(Path), System.IO.Path.GetFileName) : null;
 		}
 
 		public override string ToString()
@@ -168,10 +151,6 @@ namespace Java.IO
 			{
 				Write(b[index]);
 			}
-		}
-
-		public virtual void Flush()
-		{
 		}
 
 		public virtual void Close()
@@ -231,11 +210,6 @@ namespace Java.IO
 		public override void Write(byte[] b, int off, int len)
 		{
 			stream.Write(b, off, len);
-		}
-
-		public override void Flush()
-		{
-			stream.Flush();
 		}
 
 		public override void Close()

@@ -24,8 +24,6 @@ namespace Java.Lang
 
 		public IntPtr Handle => IntPtr.Zero;
 
-		public object WrappedValue => wrappedValue;
-
 		public void Dispose()
 		{
 			Dispose(true);
@@ -61,11 +59,6 @@ namespace Java.Lang
 		public static explicit operator string(Object value)
 		{
 			return value?.ToString();
-		}
-
-		public static explicit operator int[](Object value)
-		{
-			return value?.wrappedValue as int[];
 		}
 	}
 

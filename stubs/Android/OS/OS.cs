@@ -12,14 +12,6 @@ namespace Android.OS
 		{
 		}
 
-		public Bundle(Bundle other)
-		{
-			foreach (KeyValuePair<string, object> pair in other.values)
-			{
-				values[pair.Key] = pair.Value;
-			}
-		}
-
 		internal void Put(string key, object value)
 		{
 			values[key] = value;
@@ -35,19 +27,9 @@ namespace Android.OS
 			return values.ContainsKey(key);
 		}
 
-		public void Remove(string key)
-		{
-			values.Remove(key);
-		}
-
 		public int Size()
 		{
 			return values.Count;
-		}
-
-		public ICollection<string> KeySet()
-		{
-			return values.Keys.ToList();
 		}
 
 		public void PutString(string key, string value)
@@ -60,34 +42,9 @@ namespace Android.OS
 			return Get(key) as string;
 		}
 
-		public void PutInt(string key, int value)
-		{
-			Put(key, value);
-		}
-
 		public int GetInt(string key, int defaultValue = 0)
 		{
 			return Get(key) is int value ? value : defaultValue;
-		}
-
-		public void PutBoolean(string key, bool value)
-		{
-			Put(key, value);
-		}
-
-		public bool GetBoolean(string key, bool defaultValue = false)
-		{
-			return Get(key) is bool value ? value : defaultValue;
-		}
-
-		public void PutStringArrayList(string key, IList<string> value)
-		{
-			Put(key, value == null ? null : new List<string>(value));
-		}
-
-		public IList<string> GetStringArrayList(string key)
-		{
-			return Get(key) as IList<string>;
 		}
 
 		public override string ToString()
@@ -107,13 +64,7 @@ namespace Android.OS
 
 	public enum BuildVersionCodes
 	{
-		Lollipop = 21,
-		LollipopMr1 = 22,
-		M = 23,
 		N = 24,
-		NMr1 = 25,
-		O = 26,
-		OMr1 = 27,
 		P = 28
 	}
 

@@ -12,9 +12,7 @@ namespace Android.Views
 		Down = 0,
 		Up = 1,
 		Move = 2,
-		Cancel = 3,
-		Outside = 4,
-		Mask = 255
+		Cancel = 3
 	}
 
 	[Flags]
@@ -45,25 +43,9 @@ namespace Android.Views
 
 		public MotionEventActions Action { get; }
 
-		public MotionEventActions ActionMasked => Action;
-
 		public float RawX { get; }
 
 		public float RawY { get; }
-
-		public float GetX()
-		{
-			return RawX;
-		}
-
-		public float GetY()
-		{
-			return RawY;
-		}
-
-		public void Recycle()
-		{
-		}
 	}
 
 	public enum DragAction
@@ -106,17 +88,14 @@ namespace Android.Views
 	public enum FeedbackConstants
 	{
 		LongPress = 0,
-		VirtualKey = 1,
-		KeyboardTap = 3
+		VirtualKey = 1
 	}
 
 	[Flags]
 	public enum SoftInput
 	{
-		StateUnspecified = 0,
 		StateHidden = 2,
 		StateAlwaysHidden = 3,
-		AdjustResize = 16,
 		AdjustPan = 32
 	}
 
@@ -129,6 +108,8 @@ namespace Android.Views
 		private MotionEvent downEvent;
 		private MotionEvent lastEvent;
 		private bool scrolled;
+		private bool inLongPress;
+		private System.Threading.Timer longPressTimer;
 
 		public GestureDetector(Context context, IOnGestureListener listener)
 		{
@@ -143,6 +124,17 @@ namespace Android.Views
 					downEvent = e;
 					lastEvent = e;
 					scrolled = false;
+					inLongPress = false;
+					// As on a phone, a finger held still for the long-press timeout is a long press, delivered on the UI thread.
+					longPressTimer?.Dispose();
+					longPressTimer = new System.Threading.Timer(state => Android.App.AndroidHost.Post(() =>
+					{
+						if (downEvent == e && !scrolled)
+						{
+							inLongPress = true;
+							listener.OnLongPress(e);
+						}
+					}), null, LongPressTimeout, System.Threading.Timeout.Infinite);
 					bool handled = listener.OnDown(e);
 					listener.OnShowPress(e);
 					return handled;
@@ -167,7 +159,7 @@ namespace Android.Views
 					}
 					MotionEvent down = downEvent;
 					downEvent = null;
-					if (scrolled)
+					if (scrolled || inLongPress)
 					{
 						return false;
 					}

@@ -24,18 +24,12 @@ namespace Android.Views
 
 		void Clear();
 
-		void RemoveItem(int id);
-
 		bool HasVisibleItems { get; }
 	}
 
 	public interface IMenuItem : IJavaObject
 	{
 		int ItemId { get; }
-
-		int GroupId { get; }
-
-		int Order { get; }
 
 		string Title { get; }
 
@@ -46,8 +40,6 @@ namespace Android.Views
 		bool IsChecked { get; }
 
 		bool IsCheckable { get; }
-
-		int IconResourceId { get; }
 
 		View ActionView { get; }
 
@@ -67,13 +59,17 @@ namespace Android.Views
 
 		IMenuItem SetEnabled(bool enabled);
 
-		IMenuItem SetIcon(int iconRes);
-
-		IMenuItem SetActionView(View view);
-
 		bool ExpandActionView();
 
 		bool CollapseActionView();
+	}
+
+	// An action view that hears its item expand and collapse (the support SearchView).
+	public interface ICollapsibleActionView : IJavaObject
+	{
+		void OnActionViewExpanded();
+
+		void OnActionViewCollapsed();
 	}
 
 	public class MenuBuilder : Java.Lang.Object, IMenu
@@ -126,11 +122,6 @@ namespace Android.Views
 		public void Clear()
 		{
 			items.Clear();
-		}
-
-		public void RemoveItem(int id)
-		{
-			items.RemoveAll(item => item.ItemId == id);
 		}
 
 		public bool HasVisibleItems => items.Any(item => item.IsVisible);
@@ -234,18 +225,6 @@ namespace Android.Views
 			return this;
 		}
 
-		public IMenuItem SetIcon(int iconRes)
-		{
-			IconResourceId = iconRes;
-			return this;
-		}
-
-		public IMenuItem SetActionView(View view)
-		{
-			ActionView = view;
-			return this;
-		}
-
 		public bool ExpandActionView()
 		{
 			if (ActionView == null || IsActionViewExpanded)
@@ -257,6 +236,7 @@ namespace Android.Views
 				return false;
 			}
 			IsActionViewExpanded = true;
+			(ActionView as ICollapsibleActionView)?.OnActionViewExpanded();
 			return true;
 		}
 
@@ -271,6 +251,7 @@ namespace Android.Views
 				return false;
 			}
 			IsActionViewExpanded = false;
+			(ActionView as ICollapsibleActionView)?.OnActionViewCollapsed();
 			return true;
 		}
 

@@ -32,7 +32,6 @@ namespace Android.Views
 		private IOnClickListener clickListener;
 		private IOnTouchListener touchListener;
 		private IOnDragListener dragListener;
-		private IOnLongClickListener longClickListener;
 
 		public View(Context context)
 		{
@@ -63,11 +62,7 @@ namespace Android.Views
 
 		public virtual bool Clickable { get; set; }
 
-		public virtual bool LongClickable { get; set; }
-
 		public virtual bool Pressed { get; set; }
-
-		public virtual bool Selected { get; set; }
 
 		public virtual Java.Lang.Object Tag { get; set; }
 
@@ -79,13 +74,9 @@ namespace Android.Views
 
 		public virtual float TranslationZ { get; set; }
 
-		public virtual float Alpha { get; set; } = 1;
-
 		public virtual bool NestedScrollingEnabled { get; set; } = true;
 
 		public virtual bool ScrollbarFadingEnabled { get; set; } = true;
-
-		public virtual string ContentDescription { get; set; }
 
 		// Shown when it and all its parents are visible.
 		public bool IsShown => Visibility == ViewStates.Visible && (Parent == null || Parent.IsShown);
@@ -117,10 +108,6 @@ namespace Android.Views
 		public int Width => Right - Left;
 
 		public int Height => Bottom - Top;
-
-		public int MeasuredWidth => Width;
-
-		public int MeasuredHeight => Height;
 
 		// A fixed size is kept, match_parent takes the parent's size (the screen for a root view), wrap_content is 0.
 		private int MeasureSize(bool horizontal)
@@ -159,12 +146,6 @@ namespace Android.Views
 			Clickable = Clickable || l != null;
 		}
 
-		public virtual void SetOnLongClickListener(IOnLongClickListener l)
-		{
-			longClickListener = l;
-			LongClickable = LongClickable || l != null;
-		}
-
 		public virtual void SetOnTouchListener(IOnTouchListener l)
 		{
 			touchListener = l;
@@ -195,21 +176,12 @@ namespace Android.Views
 			return handled;
 		}
 
-		public bool CallOnClick()
-		{
-			return PerformClick();
-		}
-
 		public virtual bool PerformLongClick()
 		{
 			bool handled = false;
 			AndroidHost.Dispatch(() =>
 			{
-				if (longClickListener != null)
-				{
-					handled = longClickListener.OnLongClick(this);
-				}
-				if (!handled && LongClick != null)
+				if (LongClick != null)
 				{
 					LongClickEventArgs args = new LongClickEventArgs(true);
 					LongClick(this, args);
@@ -290,26 +262,7 @@ namespace Android.Views
 			return true;
 		}
 
-		public bool PostDelayed(Action action, long delayMillis)
-		{
-			AndroidHost.PostDelayed(action, delayMillis);
-			return true;
-		}
-
 		public virtual void Invalidate()
-		{
-		}
-
-		public virtual void RequestLayout()
-		{
-		}
-
-		public virtual bool RequestFocus()
-		{
-			return true;
-		}
-
-		public virtual void ClearFocus()
 		{
 		}
 
@@ -388,10 +341,6 @@ namespace Android.Views
 			{
 				Tag = ResourceCatalog.ResolveText(tag);
 			}
-			if (attributes.TryGetValue("android:contentDescription", out string description))
-			{
-				ContentDescription = ResourceCatalog.ResolveText(description);
-			}
 			if (attributes.TryGetValue("android:background", out string background) && background.StartsWith("@", StringComparison.Ordinal))
 			{
 				int resource = ResourceCatalog.ResolveReference(background);
@@ -437,11 +386,6 @@ namespace Android.Views
 		public interface IOnClickListener : IJavaObject
 		{
 			void OnClick(View v);
-		}
-
-		public interface IOnLongClickListener : IJavaObject
-		{
-			bool OnLongClick(View v);
 		}
 
 		public interface IOnTouchListener : IJavaObject
@@ -532,11 +476,6 @@ namespace Android.Views
 			return index >= 0 && index < children.Count ? children[index] : null;
 		}
 
-		public virtual int IndexOfChild(View child)
-		{
-			return children.IndexOf(child);
-		}
-
 		public virtual void AddView(View child)
 		{
 			AddView(child, -1);
@@ -569,23 +508,12 @@ namespace Android.Views
 			AddView(child, -1);
 		}
 
-		public virtual void AddView(View child, int index, LayoutParams layoutParams)
-		{
-			child.LayoutParameters = layoutParams;
-			AddView(child, index);
-		}
-
 		public virtual void RemoveView(View view)
 		{
 			if (children.Remove(view))
 			{
 				view.Parent = null;
 			}
-		}
-
-		public virtual void RemoveViewAt(int index)
-		{
-			RemoveView(GetChildAt(index));
 		}
 
 		public virtual void RemoveAllViews()
@@ -595,10 +523,6 @@ namespace Android.Views
 				child.Parent = null;
 			}
 			children.Clear();
-		}
-
-		public virtual void ScheduleLayoutAnimation()
-		{
 		}
 
 		public virtual bool OnInterceptTouchEvent(MotionEvent ev)
@@ -631,7 +555,6 @@ namespace Android.Views
 
 		public class LayoutParams : Java.Lang.Object
 		{
-			public const int FillParent = -1;
 			public const int MatchParent = -1;
 			public const int WrapContent = -2;
 
@@ -685,10 +608,6 @@ namespace Android.Views
 	public class ContextThemeWrapper : ContextWrapper
 	{
 		public ContextThemeWrapper()
-		{
-		}
-
-		public ContextThemeWrapper(Context baseContext, int themeResId) : base(baseContext)
 		{
 		}
 

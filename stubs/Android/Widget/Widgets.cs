@@ -31,7 +31,16 @@ namespace Android.Widget
 		public string Text
 		{
 			get => text;
-			set => text = value ?? string.Empty;
+			set
+			{
+				int lengthBefore = text.Length;
+				text = value ?? string.Empty;
+				OnTextChanged(new Java.Lang.String(text), 0, lengthBefore, text.Length);
+			}
+		}
+
+		protected virtual void OnTextChanged(Java.Lang.ICharSequence text, int start, int lengthBefore, int lengthAfter)
+		{
 		}
 
 		public string Hint { get; set; }
@@ -195,11 +204,6 @@ namespace Android.Widget
 		{
 			ImageResourceId = 0;
 			Drawable = drawable;
-		}
-
-		public virtual void SetImageBitmap(Bitmap bm)
-		{
-			SetImageDrawable(bm == null ? null : new BitmapDrawable(Context?.Resources, bm));
 		}
 
 		protected internal override void OnInflate(IDictionary<string, string> attributes)
@@ -375,8 +379,6 @@ namespace Android.Widget
 			public LayoutParams(int width, int height) : base(width, height)
 			{
 			}
-
-			public int Gravity { get; set; } = -1;
 		}
 	}
 
@@ -417,29 +419,12 @@ namespace Android.Widget
 			public LayoutParams(int width, int height) : base(width, height)
 			{
 			}
-
-			public LayoutParams(int width, int height, float weight) : base(width, height)
-			{
-				Weight = weight;
-			}
-
-			public float Weight { get; set; }
 		}
 	}
 
 	public enum LayoutRules
 	{
-		LeftOf = 0,
-		RightOf = 1,
-		Above = 2,
-		Below = 3,
-		AlignParentLeft = 9,
-		AlignParentTop = 10,
-		AlignParentRight = 11,
-		AlignParentBottom = 12,
-		CenterInParent = 13,
-		CenterHorizontal = 14,
-		CenterVertical = 15
+		CenterInParent = 13
 	}
 
 	public class RelativeLayout : ViewGroup
@@ -468,11 +453,6 @@ namespace Android.Widget
 			public virtual void AddRule(LayoutRules verb)
 			{
 				Rules[verb] = -1;
-			}
-
-			public virtual void AddRule(LayoutRules verb, int subject)
-			{
-				Rules[verb] = subject;
 			}
 		}
 	}
@@ -541,11 +521,6 @@ namespace Android.Widget
 			return new Toast(text, duration);
 		}
 
-		public static Toast MakeText(Context context, int resId, ToastLength duration)
-		{
-			return new Toast(context.Resources.GetString(resId), duration);
-		}
-
 		public virtual void Show()
 		{
 			message = AndroidHost.ShowMessage("toast", Text, null, null);
@@ -562,10 +537,6 @@ namespace Android.Widget
 
 	public class PopupWindow : Java.Lang.Object
 	{
-		public PopupWindow(View contentView, int width, int height) : this(contentView, width, height, false)
-		{
-		}
-
 		public PopupWindow(View contentView, int width, int height, bool focusable)
 		{
 			ContentView = contentView;
@@ -580,8 +551,6 @@ namespace Android.Widget
 		public View Anchor { get; private set; }
 
 		public bool IsShowing { get; private set; }
-
-		public event EventHandler DismissEvent;
 
 		public virtual void ShowAsDropDown(View anchor)
 		{
@@ -598,7 +567,6 @@ namespace Android.Widget
 			}
 			IsShowing = false;
 			AndroidHost.DismissPopupWindow(this);
-			DismissEvent?.Invoke(this, EventArgs.Empty);
 		}
 	}
 }

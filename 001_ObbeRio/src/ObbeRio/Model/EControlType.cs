@@ -18,19 +18,19 @@ namespace ObbeRio.Model
         ButtonScript = 12,
         ColorPicker = 13,
 
-        // names the Android app's control adapters use
-        Unused = 20,
-        Status = 21,
+        // names the Android app's control adapters use, for the same kinds
+        Unused = Empty,
+        Status = NotSpecified,
         StringList = 22,
         Label = 23,
-        ButtonSetOne = 24,
-        ButtonSetMulti = 25,
-        ButtonSetInput = 26,
-        Preset = 27,
-        Range = 28,
-        Link = 29,
-        NavButton = 30,
-        NavLink = 31,
-        ValueInput = 32
+        ButtonSetOne = Values,
+        ButtonSetMulti = SingleTextFromList,
+        ButtonSetInput = RadioOption,
+        Preset = ValuesRange,
+        Range = ValuesRangeSlider,
+        Link = ButtonScript,
+        NavButton = TextBoxNumber,
+        NavLink = TextBoxString,
+        ValueInput = TextBoxNumber
     }
 }

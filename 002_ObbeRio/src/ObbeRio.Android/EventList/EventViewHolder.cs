@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Android.Support.V7.App;
+using Android.Support.Design.Widget;
 using Android.Support.V7.Widget;
 
 using ObbeRio.Model.Events;
@@ -33,6 +34,7 @@ namespace ObbeRio.Droid.EventList
 		public void SetViewModel(EventViewModel viewModel)
 		{
 			this.ViewModel = viewModel;
+			this.ViewModel.Error += (s, message) => Layout.Post(() => { Snackbar.Make(Layout, message, Snackbar.LengthLong).Show(); });
 			Layout.Post(() => { TextName.Text = this.ViewModel.NameText; });
 		}
 

@@ -45,6 +45,7 @@ namespace ObbeRio.ViewModel.Events
                     }
 
                     EventGroups = eventGroupList.OrderBy(eg => eg.NameText).ToList();
+                    ExpandedGroupPosition = -1;
                 }
                 catch (Exception ex)
                 {

@@ -38,6 +38,9 @@ namespace ObbeRio.Droid.Help
                 StartActivity(intent);
             };
 
+            var mobileVersion = FindViewById<TextView>(Resource.Id.MobileVersion);
+            mobileVersion.Text = ViewModel.MobileVersion;
+
             var version = FindViewById<TextView>(Resource.Id.SystemVersion);
             version.Text = ViewModel.ActiveSystem.SystemVersion;
 

@@ -1,5 +1,5 @@
 // Stands in for the design library's TabLayout: a row of tabs (text and tag); the first tab added is selected, and
-// selecting a tab (Tab.Select, also by the host) tells the listeners which tab was unselected, selected or reselected.
+// selecting a tab (Tab.Select, or tapping its view) tells the listeners which tab was unselected, selected or reselected.
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
@@ -37,6 +37,10 @@ namespace Android.Support.Design.Widget
 		{
 			tab.Position = tabs.Count;
 			tabs.Add(tab);
+			// Each tab shows as a view with its text; tapping it selects the tab.
+			TextView tabView = new TextView(Context) { Text = tab.Text };
+			tabView.Click += (sender, args) => tab.Select();
+			AddView(tabView);
 			if (tabs.Count == 1)
 			{
 				tab.Select();
@@ -56,6 +60,7 @@ namespace Android.Support.Design.Widget
 				tab.Position = -1;
 			}
 			tabs.Clear();
+			RemoveAllViews();
 			selectedTab = null;
 		}
 

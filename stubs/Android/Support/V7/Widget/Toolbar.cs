@@ -1,5 +1,6 @@
 // Stands in for the support library's Toolbar (title, navigation button, its own menu with NavigationClick and
-// MenuItemClick), SearchView (query text and its listeners), CardView and PopupMenu (shown as the host's current popup).
+// MenuItemClick; an expanded action view is shown in it and its collapse button takes the navigation button's place),
+// SearchView (query text field and its listeners), CardView and PopupMenu (shown as the host's current popup).
 using System;
 using System.Linq;
 using Android.App;
@@ -58,13 +59,19 @@ namespace Android.Support.V7.Widget
 			new MenuInflater(Context).Inflate(resId, Menu);
 		}
 
-		// A tap on the navigation button: NavigationClick, else (support action bar) the activity's home item.
+		// A tap on the navigation button: the collapse button while an action view is expanded, else NavigationClick,
+		// else (support action bar) the activity's home item.
 		public virtual bool PerformNavigationClick()
 		{
 			bool handled = false;
 			AndroidHost.Dispatch(() =>
 			{
-				if (NavigationClick != null)
+				if (HasExpandedActionView)
+				{
+					CollapseActionView();
+					handled = true;
+				}
+				else if (NavigationClick != null)
 				{
 					NavigationClick(this, new NavigationClickEventArgs());
 					handled = true;
@@ -92,6 +99,10 @@ namespace Android.Support.V7.Widget
 				if (item.ActionView != null && ((item as MenuItemImpl)?.ShowAsAction ?? string.Empty).Contains("collapseActionView"))
 				{
 					handled |= item.ExpandActionView();
+					if (item.IsActionViewExpanded && item.ActionView.Parent == null)
+					{
+						AddView(item.ActionView);
+					}
 				}
 			});
 			return handled;
@@ -129,6 +140,10 @@ namespace Android.Support.V7.Widget
 			{
 				text += " [up]";
 			}
+			else if (HasExpandedActionView)
+			{
+				text += " [collapse]";
+			}
 			else if (NavigationIconResource != 0)
 			{
 				text += " [navigation]";
@@ -136,10 +151,6 @@ namespace Android.Support.V7.Widget
 			if (menu != null && menu.HasVisibleItems)
 			{
 				text += " menu: " + menu;
-			}
-			foreach (MenuItemImpl item in menu?.Items.Where(item => item.IsActionViewExpanded && item.ActionView != null) ?? Enumerable.Empty<MenuItemImpl>())
-			{
-				text += " | " + item.ActionView.Describe();
 			}
 			return text;
 		}
@@ -162,18 +173,21 @@ namespace Android.Support.V7.Widget
 		}
 	}
 
-	public class SearchView : LinearLayout
+	public class SearchView : LinearLayout, ICollapsibleActionView
 	{
 		private IOnQueryTextListener queryTextListener;
 		private IOnCloseListener closeListener;
 		private bool iconified = true;
+		private readonly SearchAutoComplete queryText;
 
 		public SearchView(Context context) : base(context)
 		{
+			AddView(queryText = new SearchAutoComplete(context, this));
 		}
 
 		public SearchView(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
+			AddView(queryText = new SearchAutoComplete(context, this));
 		}
 
 		public virtual string Query { get; private set; } = string.Empty;
@@ -197,6 +211,10 @@ namespace Android.Support.V7.Widget
 				if (text != Query)
 				{
 					Query = text;
+					if (queryText.Text != text)
+					{
+						queryText.Text = text;
+					}
 					queryTextListener?.OnQueryTextChange(text);
 				}
 				if (submit && text.Length > 0)
@@ -231,6 +249,36 @@ namespace Android.Support.V7.Widget
 		protected override string DescribeState()
 		{
 			return "query: \"" + Query + "\"";
+		}
+
+		public void OnActionViewExpanded()
+		{
+			iconified = false;
+		}
+
+		// Collapsing clears the query and takes the view out of the toolbar.
+		public void OnActionViewCollapsed()
+		{
+			SetQuery(string.Empty, false);
+			iconified = true;
+			Parent?.RemoveView(this);
+		}
+
+		// The query field (search_src_text): typing in it changes the query.
+		private class SearchAutoComplete : EditText
+		{
+			private readonly SearchView owner;
+
+			public SearchAutoComplete(Context context, SearchView owner) : base(context)
+			{
+				this.owner = owner;
+				Id = ResourceCatalog.GetId("Id", "search_src_text");
+			}
+
+			protected override void OnTextChanged(Java.Lang.ICharSequence text, int start, int lengthBefore, int lengthAfter)
+			{
+				owner?.SetQuery(text.ToString(), false);
+			}
 		}
 
 		public interface IOnQueryTextListener : IJavaObject
