@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json.Linq;
 using ObbeRio.Droid.CameraDetails;
-using ObbeRio.Droid.Main;
 using ObbeRio.Droid.WidgetCreateEdit;
 using ObbeRio.Model.Data;
 using Xunit;
@@ -91,6 +90,11 @@ namespace ObbeRio.Tests
             Assert.True(AndroidHost.RunUntil(() => CameraNames() == "Front Door,Garden" && CameraItem(0).FindViewById<ImageView>(ResourceCatalog.GetId("Id", "ImageCameraListItem")).Drawable != null), App.Screen);
             var shown = SnapshotTime();
             Assert.True(AndroidHost.RunUntil(() => SnapshotTime() > shown, 15000), "the snapshot was not refreshed");
+            App.Menu("bottom_view_device_list");
+            var left = SnapshotTime();
+            Assert.False(AndroidHost.RunUntil(() => SnapshotTime() != left, 12000), "the snapshot was refreshed after leaving");
+            App.Menu("bottom_view_camera_list");
+            Assert.True(AndroidHost.RunUntil(() => CameraNames() == "Front Door,Garden"), App.Screen);
 
             AndroidHost.Run(() => CameraItem(1).FindViewById(ResourceCatalog.GetId("Id", "LayoutCameraListItem")).PerformLongClick());
             App.Idle();
@@ -116,14 +120,6 @@ namespace ObbeRio.Tests
             App.Menu("menu_action_camera_add_to_dashboard");
             Assert.True(App.WaitFor<WidgetCreateEditActivity>(), App.Screen);
             Assert.Equal("Front Door", App.View<TextView>("SourceName").Text);
-            AndroidHost.PressBack();
-            AndroidHost.PressBack();
-            Assert.True(App.WaitFor<MainActivity>(), App.Screen);
-
-            App.Menu("bottom_view_device_list");
-            App.Idle(1000);
-            var left = SnapshotTime();
-            Assert.False(AndroidHost.RunUntil(() => SnapshotTime() != left, 12000), "the snapshot was refreshed after leaving");
         }
 
         [Fact]

@@ -759,6 +759,8 @@ namespace Android.App
 		internal static void StartDrag(View source, ClipData data, View.DragShadowBuilder shadowBuilder, Java.Lang.Object localState)
 		{
 			CurrentDrag = new DragRecord(source, data, localState, shadowBuilder);
+			// As on a phone, the shadow builder gives the shadow's size and touch point when the drag starts.
+			shadowBuilder?.OnProvideShadowMetrics(CurrentDrag.ShadowSize, new Android.Graphics.Point());
 			foreach (View view in ListeningViews())
 			{
 				view.DispatchDragEvent(new DragEvent(DragAction.Started, 0, 0, null, localState, false));
@@ -848,6 +850,8 @@ namespace Android.App
 			public Java.Lang.Object LocalState { get; }
 
 			public View.DragShadowBuilder ShadowBuilder { get; }
+
+			public Android.Graphics.Point ShadowSize { get; } = new Android.Graphics.Point();
 		}
 
 		// ---- what the user does ----
@@ -1033,6 +1037,10 @@ namespace Android.App
 			if (CurrentPopupMenu != null)
 			{
 				text.AppendLine("-- popup menu: " + CurrentPopupMenu.Menu);
+			}
+			if (CurrentDrag != null)
+			{
+				text.AppendLine("-- dragging \"" + CurrentDrag.ClipData?.Description?.Label + "\", shadow " + CurrentDrag.ShadowSize.X + "x" + CurrentDrag.ShadowSize.Y);
 			}
 			HostMessage message = LastMessage;
 			if (message != null && message.IsShown)

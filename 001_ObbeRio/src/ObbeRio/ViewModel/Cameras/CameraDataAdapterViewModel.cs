@@ -75,10 +75,12 @@ namespace ObbeRio.ViewModel.Cameras
         private void RefreshList()
         {
             HsLog.Log(this, "Refreshing camera list");
+            // A listed camera keeps its view model, so that HideList also stops the snapshot request it has scheduled
             Cameras = DataStore.CameraMap.Values
                                .OrderBy(c => c.Name)
-                               .Select(c => new CameraViewModel(c.Id))
+                               .Select(c => Cameras.Find(camera => camera.CameraId == c.Id) ?? new CameraViewModel(c.Id))
                                .ToList();
+            Cameras.ForEach(camera => camera.UpdateSnapshot());
             try
             {
                 DataRefresh?.Invoke(this, EventArgs.Empty);

@@ -1,6 +1,6 @@
 // Stands in for the support library's AppCompatActivity and ActionBar: a FragmentActivity whose action bar is a
-// Toolbar from its layout (SetSupportActionBar): the title and the up button show there, and the up button
-// selects the activity's home item.
+// Toolbar from its layout (SetSupportActionBar): the title and the up button show there, and the up button (unless the app
+// set the toolbar's NavigationClick) selects the activity's home item.
 using System.Linq;
 using Android.App;
 using Android.Views;
@@ -37,6 +37,11 @@ namespace Android.Support.V7.App
 		// Home without an up button on the action bar is the navigation button of a toolbar on the screen.
 		public override bool PerformOptionsItemSelected(IMenuItem item)
 		{
+			// The up button is the action bar toolbar's navigation button: a NavigationClick the app set replaces the home item.
+			if (item.ItemId == Android.Resource.Id.Home && supportActionBar?.HomeAsUp == true && supportActionBar.Toolbar.HasNavigationClickHandlers)
+			{
+				return supportActionBar.Toolbar.PerformNavigationClick();
+			}
 			if (item.ItemId == Android.Resource.Id.Home && supportActionBar?.HomeAsUp != true)
 			{
 				Toolbar toolbar = AndroidHost.AllViews(ContentView).OfType<Toolbar>()

@@ -127,7 +127,6 @@ namespace ObbeRio.ViewModel.Devices
                     }
                     else
                     {
-                        deviceFilter.Location2Filter = device.Location;
                         deviceFilter.Location1Filter = device.Location2;
                     }
                     SelectedFilter = deviceFilter;
@@ -143,6 +142,7 @@ namespace ObbeRio.ViewModel.Devices
                     else
                     {
                         deviceFilter.Location1Filter = device.Location2;
+                        deviceFilter.Location2Filter = device.Location;
                     }
                     SelectedFilter = deviceFilter;
                     DataStore.SetDeviceFilter(SelectedFilter);

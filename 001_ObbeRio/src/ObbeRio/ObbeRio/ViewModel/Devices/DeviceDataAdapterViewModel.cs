@@ -267,14 +267,8 @@ namespace ObbeRio.ViewModel.Devices
             HsLog.Log(this, "Showing list");
             Task.Factory.StartNew(async () =>
             {
-                if (Devices.Count == 0)
-                {
-                    await RefreshListAsync();
-                }
-                else
-                {
-                    DataRefresh?.Invoke(this, EventArgs.Empty);
-                }
+                // rebuilt each time: a primary device or the filter may have changed while the list was hidden
+                await RefreshListAsync();
 
                 HsLog.Log(this, "Subscribing to events");
                 DataStore.DeviceDataRefreshed += OnDeviceDataRefreshed;
@@ -346,7 +340,7 @@ namespace ObbeRio.ViewModel.Devices
 
                     }
 
-                    if (isThermostat)
+                    if (isThermostat || DataStore.DeviceMap[targetDeviceRef].IsThermostat)
                     {
                         try
                         {
