@@ -111,8 +111,10 @@ namespace ObbeRio.Tests
                     Assert.IsType<LoginActivity>(AndroidHost.CurrentActivity);
                     Assert.True(App.View<Button>("login_button").Enabled);
                 }
-                App.Idle();
             }
+            // the cancelled connection still ends, and says so, once the system hangs up
+            Assert.True(AndroidHost.RunUntil(() => AndroidHost.CurrentDialog?.Title == "Error"), App.Screen);
+            App.Button(DialogButtonType.Positive);
         }
 
         [Fact]
