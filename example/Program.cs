@@ -142,9 +142,12 @@ namespace ObbeRio.Example
             }
         }
 
+        // The view with that id the user can see (a list holds one per item), else the first one
         private static View View(string idName)
         {
-            var view = AndroidHost.FindView(idName);
+            var id = ResourceCatalog.GetId("Id", idName);
+            var root = AndroidHost.CurrentDialog?.ContentView ?? AndroidHost.CurrentActivity?.ContentView;
+            var view = AndroidHost.AllViews(root).FirstOrDefault(shown => shown.Id == id && shown.IsShown) ?? AndroidHost.FindView(idName);
             Expect(view != null, "no view " + idName + " on this screen");
             return view;
         }

@@ -30,7 +30,7 @@ namespace ObbeRio.Server
                 {
                     Console.WriteLine("  system " + system["license"] + " \"" + system["friendly_name"] + "\"" + ((bool)system["online"] ? "" : " (offline)"));
                 }
-                Console.WriteLine("Set OBBERIO_MYHS_URL=" + server.Url + " to use it as MyHS and relay. Ctrl+C stops it.");
+                Console.WriteLine("Set OBBERIO_MYHS_URL=" + server.Url.Replace("127.0.0.1", "localhost") + " to use it as MyHS and relay. Ctrl+C stops it.");
                 stopped.Wait();
             }
             return 0;

@@ -15,7 +15,7 @@ namespace ObbeRio.Tests
         [Theory]
         [InlineData("", "secret", true)]
         [InlineData("demo", " ", false)]
-        public async void LoginWithAnEmptyFieldRaisesTheErrorAndMarksTheField(string username, string password, bool usernameIsWrong)
+        public async System.Threading.Tasks.Task LoginWithAnEmptyFieldRaisesTheErrorAndMarksTheField(string username, string password, bool usernameIsWrong)
         {
             using (var login = new LoginViewModel())
             {
