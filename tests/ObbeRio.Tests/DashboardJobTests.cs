@@ -56,14 +56,7 @@ namespace ObbeRio.Tests
         [Fact]
         public void DeviceWidgetTogglesMovesResizesAndIsRestored()
         {
-            App.LogIn();
-            App.Menu("bottom_view_device_list");
-            App.Idle(1000);
-            App.TapItem("recycler", 0, "device_action_menu");
-            App.Menu("actions_new_widget");
-            Assert.True(App.WaitFor<WidgetCreateEditActivity>(), App.Screen);
-            App.Idle();
-            Assert.Equal("Ceiling Light", App.View<TextView>("SourceName").Text);
+            OpenNewWidgetOfDevice(0, "Ceiling Light");
             App.Check("Control_Confirm", true);
             App.Tap("textDashboard");
             Assert.True(AndroidHost.PickDialogItem(0), App.Screen);
@@ -115,14 +108,7 @@ namespace ObbeRio.Tests
         [Fact]
         public void WidgetShowsThePrimaryDeviceChosenInTheEditor()
         {
-            App.LogIn();
-            App.Menu("bottom_view_device_list");
-            App.Idle(1000);
-            App.TapItem("recycler", 3, "device_action_menu");
-            App.Menu("actions_new_widget");
-            Assert.True(App.WaitFor<WidgetCreateEditActivity>(), App.Screen);
-            App.Idle();
-            Assert.Equal("Motion Sensor", App.View<TextView>("SourceName").Text);
+            OpenNewWidgetOfDevice(3, "Motion Sensor");
             App.Tap("DevicePrimary_Layout");
             App.TapItem("device_select_list", 0);
             Assert.Equal("Battery", App.View<TextView>("DevicePrimary_Name").Text);
@@ -199,6 +185,19 @@ namespace ObbeRio.Tests
         {
             AndroidHost.Touch(App.View<View>(idName), action, x, y);
             App.Idle();
+        }
+
+        // after logging in, the device card's "new widget" opens the widget editor on that device
+        private static void OpenNewWidgetOfDevice(int position, string deviceName)
+        {
+            App.LogIn();
+            App.Menu("bottom_view_device_list");
+            App.Idle(1000);
+            App.TapItem("recycler", position, "device_action_menu");
+            App.Menu("actions_new_widget");
+            Assert.True(App.WaitFor<WidgetCreateEditActivity>(), App.Screen);
+            App.Idle();
+            Assert.Equal(deviceName, App.View<TextView>("SourceName").Text);
         }
     }
 }
