@@ -67,8 +67,6 @@ namespace ObbeRio.Server
         // Read access for tests, on the system a licence names (default: the online system the server is directly)
         public double GetDeviceValue(string deviceRef, string license = null) => WithSystem(license, system => (double)Home.FindDevice(system, deviceRef)["value"]);
 
-        public string GetDeviceStatus(string deviceRef, string license = null) => WithSystem(license, system => (string)Home.FindDevice(system, deviceRef)["status"]);
-
         /// <summary>
         /// Sets a device as if it changed at home (a switch was pressed), without any client
         /// </summary>

@@ -95,9 +95,9 @@ namespace ObbeRio.Tests
         }
 
         /// <summary>
-        /// The MyHS login from the launcher to the main screen, on the online system
+        /// The MyHS login from the launcher to the main screen, on the online system; whileSelecting runs in the system dialog
         /// </summary>
-        public static void LogIn(bool rememberMe = false, bool keepFiles = false)
+        public static void LogIn(bool rememberMe = false, bool keepFiles = false, System.Action whileSelecting = null)
         {
             Start(keepFiles);
             Type("login_username", TestHome.Username);
@@ -105,6 +105,7 @@ namespace ObbeRio.Tests
             Check("login_remember_me", rememberMe);
             Tap("login_button");
             Assert.True(AndroidHost.RunUntil(() => AndroidHost.CurrentDialog != null), AndroidHost.DescribeScreen());
+            whileSelecting?.Invoke();
             TapItem("system_list", 0);
             Assert.True(WaitFor<ObbeRio.Droid.Main.MainActivity>(), AndroidHost.DescribeScreen());
             Idle();

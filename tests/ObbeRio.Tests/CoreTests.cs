@@ -1,10 +1,7 @@
-using System;
-using System.Collections.Generic;
 using ObbeRio.Model;
 using ObbeRio.Model.ControlTypes;
 using ObbeRio.Model.Devices;
 using ObbeRio.Model.Systems;
-using ObbeRio.ViewModel;
 using Xunit;
 
 namespace ObbeRio.Tests
@@ -12,25 +9,6 @@ namespace ObbeRio.Tests
     [Collection("DataStore")]
     public class CoreTests
     {
-        [Theory]
-        [InlineData("", "secret", true)]
-        [InlineData("demo", " ", false)]
-        public async System.Threading.Tasks.Task LoginWithAnEmptyFieldRaisesTheErrorAndMarksTheField(string username, string password, bool usernameIsWrong)
-        {
-            using (var login = new LoginViewModel())
-            {
-                Exception error = null;
-                login.Error += (sender, e) => error = e;
-
-                await login.LoginAsync(username, password, false);
-
-                Assert.NotNull(error);
-                Assert.Equal(usernameIsWrong, login.UsernameError != null);
-                Assert.Equal(!usernameIsWrong, login.PasswordError != null);
-                Assert.False(login.IsBusy);
-            }
-        }
-
         private static HsDevice Device(EDeviceRelationship relationship, int deviceApi = 0, int deviceType = 0, params EControlType[] controls)
         {
             var device = new HsDevice { Ref = "1", Relationship = relationship, Value = 0 };

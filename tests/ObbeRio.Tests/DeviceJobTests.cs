@@ -79,6 +79,8 @@ namespace ObbeRio.Tests
             App.Type("input_control_input_text", "45");
             App.Button(DialogButtonType.Positive);
             Assert.True(AndroidHost.RunUntil(() => Text(Card("Sleep Timer"), "device_status_text") == "45 min"), App.Screen);
+            TapIn(Card("Sleep Timer"), "device_control_grid", 0);
+            AndroidHost.PressBack();
 
             TapIn(Card("Colour Strip"), "device_control_grid", 1);
             Assert.Equal("#FF8000", App.View<TextView>("color_picker_text").Text);
@@ -92,6 +94,7 @@ namespace ObbeRio.Tests
             App.TapItem("device_control_dialog_grid", 1);
             Assert.True(AndroidHost.RunUntil(() => App.View<TextView>("device_control_dialog_status").Text == "Open"), App.Screen);
             App.Button(DialogButtonType.Positive);
+            Assert.Equal(45, TestHome.Server.GetDeviceValue("130"));
 
             // The setpoint is sent after a pause; a thermostat keeps its own card after its devices change
             App.Tap("heat_point_up_imageview");

@@ -94,7 +94,8 @@ namespace ObbeRio.Tests
             var left = SnapshotTime();
             Assert.False(AndroidHost.RunUntil(() => SnapshotTime() != left, 12000), "the snapshot was refreshed after leaving");
             App.Menu("bottom_view_camera_list");
-            Assert.True(AndroidHost.RunUntil(() => CameraNames() == "Front Door,Garden"), App.Screen);
+            Assert.True(AndroidHost.RunUntil(() => CameraNames() == "Front Door,Garden" && SnapshotTime() > left), App.Screen);
+            var listed = DateTime.Now;
 
             AndroidHost.Run(() => CameraItem(1).FindViewById(ResourceCatalog.GetId("Id", "LayoutCameraListItem")).PerformLongClick());
             App.Idle();
@@ -104,11 +105,18 @@ namespace ObbeRio.Tests
             AndroidHost.PressBack();
             App.Idle();
 
+            // The details open just before the list's next refresh, and refresh every second by themselves
+            AndroidHost.RunUntil(() => DateTime.Now > listed.AddSeconds(9.3), 10000);
             AndroidHost.Run(() => CameraItem(0).FindViewById(ResourceCatalog.GetId("Id", "LayoutCameraListItem")).PerformLongClick());
             App.Idle();
             App.Menu("ActionCameraListItemInfo");
             Assert.True(App.WaitFor<CameraDetailsActivity>(), App.Screen);
             Assert.True(AndroidHost.RunUntil(() => App.View<ImageView>("imageSnapshot").Drawable is Android.Graphics.Drawables.BitmapDrawable), App.Screen);
+            foreach (var _ in new[] { 1, 2 })
+            {
+                var before = SnapshotTime();
+                Assert.True(AndroidHost.RunUntil(() => SnapshotTime() > before, 3000), "the details stopped refreshing");
+            }
             var pans = TestHome.Server.CameraPans.Count;
             foreach (var (button, action) in new[] { ("buttonLeft", MotionEventActions.Down), ("buttonLeft", MotionEventActions.Up), ("buttonUp", MotionEventActions.Down), ("buttonUp", MotionEventActions.Up) })
             {

@@ -32,7 +32,14 @@ namespace ObbeRio.Tests
             App.Restart();
             Assert.True(App.WaitFor<MainActivity>(), App.Screen);
 
-            App.LogIn(rememberMe: false, keepFiles: true);
+            // a typed login shows the saved default, and its star clears it
+            App.LogIn(rememberMe: false, keepFiles: true, whileSelecting: () =>
+            {
+                Assert.Equal("ic_favorite_deep_orange_500_36dp", StarImage(0));
+                App.TapItem("system_list", 0, "defaultLicenseImage");
+                Assert.Equal("ic_favorite_border_deep_orange_500_36dp", StarImage(0));
+                Assert.Equal("", ObbeRio.Model.Data.Settings.DefaultSystemLicense);
+            });
             App.Restart();
             Assert.IsType<LoginActivity>(AndroidHost.CurrentActivity);
             Assert.Null(AndroidHost.CurrentDialog);
@@ -132,6 +139,13 @@ namespace ObbeRio.Tests
             App.Idle();
             Assert.Equal("Direct", App.View<TextView>("nav_head_conn_type").Text);
             Assert.Equal(TestHome.Username, App.View<TextView>("nav_head_user").Text);
+
+            // CANCEL keeps the session: the pages still work
+            App.Menu("change_system");
+            Assert.Equal("Continue?", AndroidHost.CurrentDialog.Title);
+            App.Button(DialogButtonType.Negative);
+            App.Menu("bottom_view_device_list");
+            Assert.True(AndroidHost.RunUntil(() => App.View<Android.Views.ViewGroup>("recycler").ChildCount == 9), App.Screen);
 
             App.Menu("change_system");
             Assert.Equal("Continue?", AndroidHost.CurrentDialog.Title);

@@ -24,7 +24,6 @@ namespace ObbeRio.Tests
         public const string Username = "demo";
         public const string Password = "demo1234";
         public const string OnlineLicense = "100201";
-        public const string OfflineLicense = "100202";
 
         [ModuleInitializer]
         internal static void Start()

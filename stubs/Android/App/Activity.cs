@@ -1,5 +1,5 @@
 // Stands in for Android.App.Activity: one screen, created from an intent by the host (AndroidHost) and taken
-// through its lifecycle; keeps its content view tree, options menu and result.
+// through its lifecycle; keeps its content view tree and options menu.
 using System;
 using System.Reflection;
 using Android.Content;
@@ -43,15 +43,6 @@ namespace Android.App
 
 		public virtual string Title { get; set; }
 
-		public Result ResultCode { get; private set; } = Result.Canceled;
-
-		public Intent ResultData { get; private set; }
-
-		// Set by the host when started for a result: the request code and where the result goes.
-		internal int RequestCode { get; set; } = -1;
-
-		internal Action<int, Result, Intent> ResultCallback { get; set; }
-
 		internal ActivityAttribute Declaration => GetType().GetCustomAttribute<ActivityAttribute>();
 
 		public virtual MenuInflater MenuInflater => new MenuInflater(this);
@@ -60,7 +51,7 @@ namespace Android.App
 
 		public virtual IWindowManager WindowManager => windowManager;
 
-		// The options menu, built after the first resume (OnCreateOptionsMenu) and after InvalidateOptionsMenu.
+		// The options menu, built after the first resume (OnCreateOptionsMenu).
 		public IMenu OptionsMenu => optionsMenu;
 
 		public virtual void SetContentView(int layoutResID)
@@ -98,31 +89,12 @@ namespace Android.App
 			AndroidHost.StartActivity(intent, this, requestCode, (code, result, data) => OnActivityResult(code, result, data));
 		}
 
-		public void SetResult(Result resultCode)
-		{
-			SetResult(resultCode, null);
-		}
-
-		public void SetResult(Result resultCode, Intent data)
-		{
-			ResultCode = resultCode;
-			ResultData = data;
-		}
-
 		public virtual void Finish()
 		{
 			if (!IsFinishing)
 			{
 				IsFinishing = true;
 				AndroidHost.FinishActivity(this);
-			}
-		}
-
-		public virtual void InvalidateOptionsMenu()
-		{
-			if (optionsMenu != null)
-			{
-				AndroidHost.Post(CreateOptionsMenu);
 			}
 		}
 
@@ -133,17 +105,8 @@ namespace Android.App
 				return;
 			}
 			MenuBuilder menu = new MenuBuilder();
-			if (OnCreateOptionsMenu(menu))
-			{
-				OnPrepareOptionsMenu(menu);
-			}
+			OnCreateOptionsMenu(menu);
 			optionsMenu = menu;
-			OnOptionsMenuCreated(menu);
-		}
-
-		// Hook for the support library (e.g. to show the options menu on the action bar toolbar).
-		protected internal virtual void OnOptionsMenuCreated(IMenu menu)
-		{
 		}
 
 		// The host selects an options item: the activity first, then (support library) its fragments.
@@ -174,26 +137,13 @@ namespace Android.App
 				case ActivityLifecycle.Stopped:
 					OnStop();
 					break;
-				case ActivityLifecycle.Destroyed:
-					OnDestroy();
-					break;
 			}
 			OnLifecycleChanged(state);
-		}
-
-		internal void PerformRestart()
-		{
-			OnRestart();
 		}
 
 		internal void PerformNewIntent(Intent intent)
 		{
 			OnNewIntent(intent);
-		}
-
-		internal void PerformActivityResult(int requestCode, Result resultCode, Intent data)
-		{
-			OnActivityResult(requestCode, resultCode, data);
 		}
 
 		// Hook for the support library: runs after each lifecycle callback of the activity (fragments follow it).
@@ -209,10 +159,6 @@ namespace Android.App
 		{
 		}
 
-		protected virtual void OnRestart()
-		{
-		}
-
 		protected virtual void OnResume()
 		{
 		}
@@ -222,10 +168,6 @@ namespace Android.App
 		}
 
 		protected virtual void OnStop()
-		{
-		}
-
-		protected virtual void OnDestroy()
 		{
 		}
 
@@ -243,11 +185,6 @@ namespace Android.App
 		}
 
 		public virtual bool OnCreateOptionsMenu(IMenu menu)
-		{
-			return true;
-		}
-
-		public virtual bool OnPrepareOptionsMenu(IMenu menu)
 		{
 			return true;
 		}

@@ -1,5 +1,4 @@
-// Stands in for Fabric (the kit container of Crashlytics): records the kits it was started with, sends nothing.
-using System.Collections.Generic;
+// Stands in for Fabric (the kit container of Crashlytics): starts nothing, sends nothing.
 using Android.Content;
 
 namespace IO.Fabric.Sdk.Android
@@ -13,13 +12,8 @@ namespace Fabric
 {
 	public static class Fabric
 	{
-		private static readonly List<IO.Fabric.Sdk.Android.Kit> kits = new List<IO.Fabric.Sdk.Android.Kit>();
-
-		public static IReadOnlyList<IO.Fabric.Sdk.Android.Kit> Kits => kits;
-
 		public static void With(Context context, params IO.Fabric.Sdk.Android.Kit[] kits)
 		{
-			Fabric.kits.AddRange(kits);
 		}
 	}
 }

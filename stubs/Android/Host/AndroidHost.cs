@@ -379,8 +379,6 @@ namespace Android.App
 			}
 			Activity created = (Activity)Activator.CreateInstance(type, true);
 			created.Intent = intent;
-			created.RequestCode = requestCode;
-			created.ResultCallback = resultCallback;
 			if (top != null && top.Lifecycle == ActivityLifecycle.Resumed)
 			{
 				top.PerformLifecycle(ActivityLifecycle.Paused);
@@ -427,7 +425,6 @@ namespace Android.App
 		{
 			if (activity.Lifecycle == ActivityLifecycle.Stopped)
 			{
-				activity.PerformRestart();
 				activity.PerformLifecycle(ActivityLifecycle.Started);
 			}
 			if (activity.Lifecycle != ActivityLifecycle.Resumed)
@@ -440,7 +437,7 @@ namespace Android.App
 			}
 		}
 
-		// A finished activity leaves the stack: its result goes to the caller, and the activity below comes back.
+		// A finished activity leaves the stack, and the activity below comes back.
 		private static void Remove(Activity activity)
 		{
 			if (!Activities.Contains(activity))
@@ -459,22 +456,13 @@ namespace Android.App
 			Activity below = CurrentActivity;
 			if (wasTop && below != null && below.Lifecycle == ActivityLifecycle.Stopped)
 			{
-				below.PerformRestart();
 				below.PerformLifecycle(ActivityLifecycle.Started);
 			}
-			DeliverResultOf(activity);
 			if (wasTop && below != null)
 			{
 				Resume(below);
 			}
 			Destroy(activity);
-		}
-
-		private static void DeliverResultOf(Activity activity)
-		{
-			Action<int, Result, Intent> callback = activity.ResultCallback;
-			activity.ResultCallback = null;
-			callback?.Invoke(activity.RequestCode, activity.ResultCode, activity.ResultData);
 		}
 
 		private static void Destroy(Activity activity)
@@ -500,20 +488,19 @@ namespace Android.App
 			{
 				dialog.Dismiss();
 			}
-			foreach (HostMessage message in Messages.Where(message => message.Kind != "toast" && message.Activity == activity))
+			List<HostMessage> shown;
+			lock (gate)
+			{
+				shown = messages.Where(message => message.Kind != "toast" && message.Activity == activity).ToList();
+			}
+			foreach (HostMessage message in shown)
 			{
 				message.IsShown = false;
 			}
-			DeliverResultOf(activity);
 			activity.PerformLifecycle(ActivityLifecycle.Destroyed);
 		}
 
 		// ---- results from other apps ----
-
-		public static IReadOnlyList<Intent> OutsideIntents
-		{
-			get { lock (gate) { return outsideIntents.ToList(); } }
-		}
 
 		// The last intent sent to another app (mail, browser, speech recogniser).
 		public static Intent LastOutsideIntent
@@ -701,11 +688,6 @@ namespace Android.App
 			}
 		}
 
-		public static IReadOnlyList<HostMessage> Messages
-		{
-			get { lock (gate) { return messages.ToList(); } }
-		}
-
 		// The last toast or snackbar shown.
 		public static HostMessage LastMessage
 		{
@@ -808,15 +790,6 @@ namespace Android.App
 				}
 			}
 			return view.HasDragListener ? view : null;
-		}
-
-		public static void CancelDrag()
-		{
-			DragRecord drag = CurrentDrag;
-			if (drag != null)
-			{
-				Run(() => EndDrag(drag, false));
-			}
 		}
 
 		private static void EndDrag(DragRecord drag, bool result)

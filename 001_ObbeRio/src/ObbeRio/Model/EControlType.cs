@@ -16,21 +16,6 @@ namespace ObbeRio.Model
         TextBoxString = 10,
         RadioOption = 11,
         ButtonScript = 12,
-        ColorPicker = 13,
-
-        // names the Android app's control adapters use, for the same kinds
-        Unused = Empty,
-        Status = NotSpecified,
-        StringList = 22,
-        Label = 23,
-        ButtonSetOne = Values,
-        ButtonSetMulti = SingleTextFromList,
-        ButtonSetInput = RadioOption,
-        Preset = ValuesRange,
-        Range = ValuesRangeSlider,
-        Link = ButtonScript,
-        NavButton = TextBoxNumber,
-        NavLink = TextBoxString,
-        ValueInput = TextBoxNumber
+        ColorPicker = 13
     }
 }

@@ -220,12 +220,11 @@ namespace ObbeRio.ViewModel
                 _tokenSource = new CancellationTokenSource();
                 CancellationToken token = _tokenSource.Token;
 
+                IsBusy = true;
                 await Task.Run(async () =>
                 {
                     try
                     {
-                        IsBusy = true;
-
                         await DataStore.ConnectToSystemAsync(system, User);
                         IsBusy = false;
                         if (!_tokenSource.IsCancellationRequested)

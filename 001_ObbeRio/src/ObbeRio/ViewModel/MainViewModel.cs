@@ -137,7 +137,7 @@ namespace ObbeRio.ViewModel
         {
             HsLog.Log(this, "Changing system");
             bool wasConnectedDirectly = DataStore.ActiveSystem.IsConnectedDirectly;
-            DataStore.EndActiveSession();
+            if (!wasConnectedDirectly) DataStore.EndActiveSession();
             ChangingSystem?.Invoke(this, wasConnectedDirectly);
         }
     }

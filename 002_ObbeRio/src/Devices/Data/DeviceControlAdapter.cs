@@ -27,26 +27,24 @@ namespace ObbeRio.Droid.Devices.Data
             var item = ViewModel.Controls[position];
             switch (item.ControlType)
             {
-                case EControlType.Unused:
+                case EControlType.Empty:
                     return Resource.Layout.HsCtrlUnused;
-                case EControlType.Status:
-                case EControlType.StringList:
-                case EControlType.Label:
+                case EControlType.NotSpecified:
                     return Resource.Layout.HsCtrlStatus;
-                case EControlType.ButtonSetOne:
-                case EControlType.ButtonSetMulti:
-                case EControlType.ButtonSetInput:
-                case EControlType.Preset:
+                case EControlType.Values:
+                case EControlType.SingleTextFromList:
+                case EControlType.RadioOption:
+                case EControlType.ValuesRange:
                     return Resource.Layout.HsCtrlList;
-                case EControlType.Range:
+                case EControlType.ValuesRangeSlider:
                     return Resource.Layout.HsCtrlSlider;
                 case EControlType.Button:
-                case EControlType.Link:
+                case EControlType.ButtonScript:
                     return Resource.Layout.HsCtrlButton;
                 case EControlType.ColorPicker:
                     return Resource.Layout.HsCtrlColorPicker;
-                case EControlType.NavButton:
-                case EControlType.NavLink:
+                case EControlType.TextBoxNumber:
+                case EControlType.TextBoxString:
                     return Resource.Layout.HsCtrlInput;
                 default:
                     return Resource.Layout.HsCtrlUnused;

@@ -22,7 +22,7 @@ namespace ObbeRio.Droid.Devices.Data
             var item = ViewModel.Controls[position];
             switch (item.ControlType)
             {
-                case EControlType.ButtonSetOne:
+                case EControlType.Values:
                 case EControlType.Button:
                     return Resource.Layout.HsCtrlButton;
                 default:

@@ -199,7 +199,7 @@ namespace ObbeRio.Droid.Login
         {
             _firebaseAnalytics.LogEvent("selecting_system", null);
 
-            var sysSelectDialog = SystemSelectDialog.NewInstance(this, systemList, ViewModel.DefaultSystem);
+            var sysSelectDialog = SystemSelectDialog.NewInstance(this, systemList, Model.Data.Settings.DefaultSystemLicense);
             _layout.Post(() => sysSelectDialog.Show(SupportFragmentManager, "LOGINSYSTEMSELECTDIALOG"));
         }
         

@@ -1,9 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using ObbeRio.Model.Cameras;
 using ObbeRio.Model.Data;
+using ObbeRio.Model.EventArguments;
 using ObbeRio.Util;
 
 namespace ObbeRio.ViewModel.Cameras
@@ -15,10 +15,10 @@ namespace ObbeRio.ViewModel.Cameras
     {
         protected static BravoBexDataStore DataStore => BravoBexDataStore.Instance;
 
-        // Camera id -> time of the last (or the next scheduled) snapshot request, shared by every view of a camera
-        private static readonly Dictionary<string, DateTime> SnapshotRequestTimes = new Dictionary<string, DateTime>();
-
+        // The scheduled snapshot request of this view model; asking again schedules it anew
         private CancellationTokenSource SnapshotRefreshCancellation = new CancellationTokenSource();
+
+        private DateTime LastSnapshotRequestTime = DateTime.MinValue;
 
         public string CameraId { get; protected set; }
 
@@ -96,56 +96,52 @@ namespace ObbeRio.ViewModel.Cameras
         }
 
         /// <summary>
-        ///     Asks the data store for a new snapshot once the refresh interval has passed since the last one;
-        ///     the data store reports it through CameraRefreshed
+        ///     Asks the data store for a new snapshot once the refresh interval has passed since the last snapshot and
+        ///     this view model's last request; the data store reports it through CameraRefreshed, and the view asks again
         /// </summary>
         public async Task ShowCameraSlowSnapshot()
         {
+            var cancellation = new CancellationTokenSource();
+            Interlocked.Exchange(ref SnapshotRefreshCancellation, cancellation).Cancel();
             var snapshotTime = Camera?.SnapshotTimeStamp ?? DateTime.MinValue;
-            DateTime requestTime;
-            var interval = TimeSpan.FromMilliseconds(RefreshInterval);
-            lock (SnapshotRequestTimes)
-            {
-                var lastRequestTime = DateTime.MinValue;
-                if (SnapshotRequestTimes.TryGetValue(CameraId, out lastRequestTime) && lastRequestTime > DateTime.Now
-                    && lastRequestTime <= DateTime.Now + interval)
-                {
-                    // A request is already scheduled for this camera, soon enough for this view
-                    return;
-                }
-
-                requestTime = DateTime.Now;
-                if (snapshotTime + interval > requestTime)
-                {
-                    requestTime = snapshotTime + interval;
-                }
-                if (lastRequestTime <= DateTime.Now && lastRequestTime != DateTime.MinValue && lastRequestTime + interval > requestTime)
-                {
-                    requestTime = lastRequestTime + interval;
-                }
-                SnapshotRequestTimes[CameraId] = requestTime;
-            }
-
-            var cameraId = CameraId;
+            var requestTime = (snapshotTime > LastSnapshotRequestTime ? snapshotTime : LastSnapshotRequestTime) + TimeSpan.FromMilliseconds(RefreshInterval);
             try
             {
                 var delay = requestTime - DateTime.Now;
                 if (delay > TimeSpan.Zero)
                 {
-                    await Task.Delay(delay, SnapshotRefreshCancellation.Token);
+                    await Task.Delay(delay, cancellation.Token);
                 }
-                await DataStore.GetCameraSnapshotByIdAsync(cameraId);
+
+                // A newer snapshot has come meanwhile: its CameraRefreshed redraws the view, which asks again
+                if ((Camera?.SnapshotTimeStamp ?? DateTime.MinValue) > snapshotTime)
+                {
+                    return;
+                }
+                LastSnapshotRequestTime = DateTime.Now;
+                DataStore.CameraRefreshed += OnSnapshotRequestDone;
+                await DataStore.GetCameraSnapshotByIdAsync(CameraId);
             }
             catch (TaskCanceledException)
             {
-                lock (SnapshotRequestTimes)
-                {
-                    SnapshotRequestTimes.Remove(cameraId);
-                }
             }
             catch (Exception e)
             {
-                HsLog.Log(e, "Error while requesting snapshot of camera " + cameraId);
+                HsLog.Log(e, "Error while requesting snapshot of camera " + CameraId);
+            }
+        }
+
+        // Not every view is redrawn when a request fails, so the view model asks again itself
+        private void OnSnapshotRequestDone(object sender, HsmCameraEventArgs args)
+        {
+            if (args.CameraId != CameraId)
+            {
+                return;
+            }
+            DataStore.CameraRefreshed -= OnSnapshotRequestDone;
+            if (args.IsFaulted && !SnapshotRefreshCancellation.IsCancellationRequested)
+            {
+                ShowCameraSlowSnapshot();
             }
         }
 
@@ -155,7 +151,7 @@ namespace ObbeRio.ViewModel.Cameras
         public virtual void StopSnapshotRefresh()
         {
             SnapshotRefreshCancellation.Cancel();
-            SnapshotRefreshCancellation = new CancellationTokenSource();
+            DataStore.CameraRefreshed -= OnSnapshotRequestDone;
         }
     }
 }

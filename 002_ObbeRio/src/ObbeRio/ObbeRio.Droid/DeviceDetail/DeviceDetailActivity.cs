@@ -206,7 +206,7 @@ namespace ObbeRio.Droid.DeviceDetail
         {
             try
             {
-                ViewModel.SelectPrimaryDevice(deviceRef);
+                new DeviceSelectDialogViewModel(DeviceRef).SelectPrimaryDevice(deviceRef);
             }
             catch (Exception e)
             {

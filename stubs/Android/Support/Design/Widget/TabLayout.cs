@@ -24,10 +24,6 @@ namespace Android.Support.Design.Widget
 		{
 		}
 
-		public int TabCount => tabs.Count;
-
-		public int SelectedTabPosition => selectedTab?.Position ?? -1;
-
 		public virtual Tab NewTab()
 		{
 			return new Tab(this);

@@ -29,11 +29,6 @@ namespace Android.Support.V4.Widget
 			drawerOpen = false;
 		}
 
-		public virtual bool IsDrawerOpen(int drawerGravity)
-		{
-			return drawerOpen;
-		}
-
 		protected override string DescribeState()
 		{
 			return drawerOpen ? "[drawer open]" : null;

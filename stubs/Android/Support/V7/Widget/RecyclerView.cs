@@ -90,12 +90,6 @@ namespace Android.Support.V7.Widget
 				?? throw new ArgumentException("View " + child + " is not a direct child of " + this);
 		}
 
-		// The bound item at the adapter position (null when there is none); the host taps views inside its ItemView.
-		public virtual ViewHolder FindViewHolderForAdapterPosition(int position)
-		{
-			return position >= 0 && position < holders.Count ? holders[position] : null;
-		}
-
 		internal void RequestUpdate(int changedPosition, bool removed)
 		{
 			lock (pendingGate)

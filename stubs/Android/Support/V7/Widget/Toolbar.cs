@@ -176,8 +176,6 @@ namespace Android.Support.V7.Widget
 	public class SearchView : LinearLayout, ICollapsibleActionView
 	{
 		private IOnQueryTextListener queryTextListener;
-		private IOnCloseListener closeListener;
-		private bool iconified = true;
 		private readonly SearchAutoComplete queryText;
 
 		public SearchView(Context context) : base(context)
@@ -199,7 +197,6 @@ namespace Android.Support.V7.Widget
 
 		public virtual void SetOnCloseListener(IOnCloseListener listener)
 		{
-			closeListener = listener;
 		}
 
 		// The user types the query (submit false) or types it and presses search (submit true).
@@ -224,28 +221,6 @@ namespace Android.Support.V7.Widget
 			});
 		}
 
-		// Iconified = true is the close button: it clears a query, or closes an empty one unless OnClose handles it.
-		public virtual bool Iconified
-		{
-			get => iconified;
-			set
-			{
-				if (!value)
-				{
-					iconified = false;
-					return;
-				}
-				if (Query.Length > 0)
-				{
-					SetQuery(string.Empty, false);
-					return;
-				}
-				bool handled = false;
-				AndroidHost.Dispatch(() => handled = closeListener != null && closeListener.OnClose());
-				iconified = iconified || !handled;
-			}
-		}
-
 		protected override string DescribeState()
 		{
 			return "query: \"" + Query + "\"";
@@ -253,14 +228,12 @@ namespace Android.Support.V7.Widget
 
 		public void OnActionViewExpanded()
 		{
-			iconified = false;
 		}
 
 		// Collapsing clears the query and takes the view out of the toolbar.
 		public void OnActionViewCollapsed()
 		{
 			SetQuery(string.Empty, false);
-			iconified = true;
 			Parent?.RemoveView(this);
 		}
 

@@ -101,10 +101,5 @@ namespace ObbeRio.ViewModel.Devices
         {
             DataStore.RefreshDeviceByRefAsync(DeviceRef);
         }
-
-        public void SelectPrimaryDevice(string primaryDeviceRef)
-        {
-            DataStore.UpdateDevicePrimaryByRef(DeviceRef, primaryDeviceRef);
-        }
     }
 }

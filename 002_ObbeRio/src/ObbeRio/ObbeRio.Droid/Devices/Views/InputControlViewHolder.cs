@@ -33,7 +33,7 @@ namespace ObbeRio.Droid.Devices.Views
 
             var inputText = inputView.FindViewById<EditText>(Resource.Id.input_control_input_text);
 
-            if (ViewModel.ControlType == EControlType.ValueInput)
+            if (ViewModel.ControlType == EControlType.TextBoxNumber)
             {
                 inputText.InputType = InputTypes.ClassNumber;
                 inputText.KeyListener = DigitsKeyListener.GetInstance("0123456789");
@@ -47,7 +47,7 @@ namespace ObbeRio.Droid.Devices.Views
 
             dialogBuilder.SetPositiveButton("Submit", (s, e) =>
             {
-                if (ViewModel.ControlType == EControlType.ValueInput)
+                if (ViewModel.ControlType == EControlType.TextBoxNumber)
                 {
                     if (double.TryParse(inputText.Text, out var value))
                     {
@@ -62,8 +62,6 @@ namespace ObbeRio.Droid.Devices.Views
 
             var dialog = dialogBuilder.Create();
             dialog.Show();
-
-            ViewModel.ControlDeviceByValue();
         }
     }
 }
