@@ -399,10 +399,8 @@ namespace ObbeRio.Server
 
         private static double ParseNumber(string text)
         {
-            // The app formats numbers with its own culture
-            text = (text ?? "").Trim();
-            return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number)
-                || double.TryParse(text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? number : double.NaN;
+            // The system reads numbers in the invariant form ("21.5")
+            return double.TryParse((text ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var number) ? number : double.NaN;
         }
     }
 }

@@ -114,6 +114,23 @@ namespace ObbeRio.Tests
         public static string Screen => AndroidHost.DescribeScreen();
 
         /// <summary>
+        /// The user leaves the app (Home) and comes back to it: the activity on screen stops and starts again
+        /// </summary>
+        public static void LeaveAndReturn()
+        {
+            var activity = AndroidHost.CurrentActivity;
+            var performLifecycle = typeof(Activity).GetMethod("PerformLifecycle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            AndroidHost.Run(() =>
+            {
+                foreach (var state in new[] { ActivityLifecycle.Paused, ActivityLifecycle.Stopped, ActivityLifecycle.Started, ActivityLifecycle.Resumed })
+                {
+                    performLifecycle.Invoke(activity, new object[] { state, null });
+                }
+            });
+            Idle();
+        }
+
+        /// <summary>
         /// A restart: a new process keeps the home folder, but its data store has no user and no ended session
         /// </summary>
         public static void Restart()

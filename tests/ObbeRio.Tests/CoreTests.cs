@@ -1,7 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
 using ObbeRio.Model;
 using ObbeRio.Model.ControlTypes;
+using ObbeRio.Model.Data;
 using ObbeRio.Model.Devices;
 using ObbeRio.Model.Systems;
+using ObbeRio.ViewModel.Controls;
 using Xunit;
 
 namespace ObbeRio.Tests
@@ -51,6 +55,23 @@ namespace ObbeRio.Tests
             toggle.Value = 100;
             Assert.Equal(0, toggle.GetOppositeToggleControlValue());
             Assert.False(Device(EDeviceRelationship.Standalone, controls: new[] { EControlType.Button, EControlType.ValuesRangeSlider }).IsToggleSwitch);
+        }
+
+        [Fact]
+        public void ControlGridListsADescendingRangeAndPlacesEachControl()
+        {
+            var device = Device(EDeviceRelationship.Standalone);
+            device.ControlPairs.Add(new ControlPair { Ref = "1", ControlType = EControlType.ValuesRange, ControlLocRow = 1, ControlLocColumn = 1, ControlLocColumnSpan = 3, Range = new ControlRange { RangeStart = 3, RangeEnd = 1 } });
+            device.ControlPairs.Add(new ControlPair { Ref = "1", Label = "Low", ControlType = EControlType.Values, ControlValue = 1, ControlLocRow = 2, ControlLocColumn = 2 });
+            device.ControlPairs.Add(new ControlPair { Ref = "1", Label = "High", ControlType = EControlType.Values, ControlValue = 2, ControlLocRow = 2, ControlLocColumn = 2 });
+            BravoBexDataStore.Instance.DeviceMap = new Dictionary<string, HsDevice> { { "1", device } };
+
+            var grid = new ControlDataAdapterViewModel("1");
+            Assert.Equal(new[] { 3d, 2d, 1d }, ((ListControlViewModel)grid.Controls[0]).ControlItems.Select(item => item.Value));
+            var values = (ListControlViewModel)grid.Controls[1];
+            Assert.Equal((2, 2), (values.ControlLocRow, values.ControlLocColumn));
+            // the first control's three columns count
+            Assert.Equal(3, grid.ColumnCount);
         }
 
         [Fact]

@@ -113,6 +113,11 @@ namespace ObbeRio.Tests
             App.TapItem("device_select_list", 0);
             Assert.Equal("Battery", App.View<TextView>("DevicePrimary_Name").Text);
             Assert.Equal("87%", App.View<EditText>("StatusText_Input").Text);
+
+            // leaving the app and coming back keeps the one form with its choice
+            App.LeaveAndReturn();
+            Assert.Single(((Android.Support.V4.App.FragmentActivity)AndroidHost.CurrentActivity).SupportFragmentManager.Fragments.OfType<WidgetCreateEditFragment>());
+            Assert.Equal("Battery", App.View<TextView>("DevicePrimary_Name").Text);
             App.Menu("action_save");
             Assert.True(App.WaitFor<MainActivity>(), App.Screen);
 

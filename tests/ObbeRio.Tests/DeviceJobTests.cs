@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Android.App;
@@ -6,6 +7,7 @@ using Android.Views;
 using Android.Widget;
 using ObbeRio.Droid.DeviceDetail;
 using ObbeRio.Droid.Main;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace ObbeRio.Tests
@@ -42,6 +44,24 @@ namespace ObbeRio.Tests
             TestHome.Server.SetDeviceValue("101", 100);
             Assert.True(AndroidHost.RunUntil(() => Text(Card("Ceiling Light"), "device_status_text") == "On", 12000), App.Screen);
             TestHome.Server.SetDeviceValue("101", 0);
+
+            // a refresh that fails says so, and the list goes on following the system
+            var system = TestHome.Server.Home.FindSystem(TestHome.OnlineLicense);
+            var devices = system["devices"];
+            system["devices"] = new JArray(1);
+            try
+            {
+                App.Menu("ToolbarActionRefreshData");
+                Assert.True(AndroidHost.RunUntil(() => AndroidHost.LastMessage?.Text == "Error while downloading devices. Retrying..."), App.Screen);
+            }
+            finally
+            {
+                system["devices"] = devices;
+            }
+            TestHome.Server.SetDeviceValue("101", 100);
+            Assert.True(AndroidHost.RunUntil(() => Text(Card("Ceiling Light"), "device_status_text") == "On", 12000), App.Screen);
+            TestHome.Server.SetDeviceValue("101", 0);
+            Assert.True(AndroidHost.RunUntil(() => Text(Card("Ceiling Light"), "device_status_text") == "Off", 12000), App.Screen);
 
             // "Go to" the room narrows to its floor and room, the floor to the floor alone
             DeviceMenu("Ceiling Light", "actions_go_to_loc_2");
@@ -96,13 +116,27 @@ namespace ObbeRio.Tests
             App.Button(DialogButtonType.Positive);
             Assert.Equal(45, TestHome.Server.GetDeviceValue("130"));
 
-            // The setpoint is sent after a pause; a thermostat keeps its own card after its devices change
-            App.Tap("heat_point_up_imageview");
-            TapIn(Card("Thermostat"), "mode_control_grid", 2);
-            TapIn(Card("Thermostat"), "fan_control_grid", 1);
-            Assert.True(AndroidHost.RunUntil(() => TestHome.Server.GetDeviceValue("114") == 2 && TestHome.Server.GetDeviceValue("115") == 1), App.Screen);
-            Assert.True(AndroidHost.RunUntil(() => TestHome.Server.GetDeviceValue("112") == 22, 12000), App.Screen);
-            Assert.True(AndroidHost.RunUntil(() => Text(Card("Thermostat"), "heat_point_text") == "22", 12000), App.Screen);
+            // Each setpoint is sent after a pause, as a number the system reads whatever the phone's language;
+            // a thermostat keeps its own card after its devices change
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                TestHome.Server.SetDeviceValue("112", 21.5);
+                Assert.True(AndroidHost.RunUntil(() => Text(Card("Thermostat"), "heat_point_text") == "21,5", 12000), App.Screen);
+                App.Tap("heat_point_up_imageview");
+                App.Tap("cool_point_up_imageview");
+                TapIn(Card("Thermostat"), "mode_control_grid", 2);
+                TapIn(Card("Thermostat"), "fan_control_grid", 1);
+                Assert.True(AndroidHost.RunUntil(() => TestHome.Server.GetDeviceValue("114") == 2 && TestHome.Server.GetDeviceValue("115") == 1), App.Screen);
+                Assert.True(AndroidHost.RunUntil(() => TestHome.Server.GetDeviceValue("112") == 22.5 && TestHome.Server.GetDeviceValue("113") == 27, 12000), App.Screen);
+                Assert.True(AndroidHost.RunUntil(() => Text(Card("Thermostat"), "heat_point_text") == "22,5", 12000), App.Screen);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
 
             SetHomeValues();
         }
@@ -110,7 +144,7 @@ namespace ObbeRio.Tests
         // The values of home.json (other tests run events that change them)
         private static void SetHomeValues()
         {
-            foreach (var (deviceRef, value) in new[] { ("101", 0d), ("102", 40d), ("103", 16744448d), ("104", 1d), ("130", 0d), ("140", 0d), ("112", 21d), ("114", 1d), ("115", 0d) })
+            foreach (var (deviceRef, value) in new[] { ("101", 0d), ("102", 40d), ("103", 16744448d), ("104", 1d), ("130", 0d), ("140", 0d), ("112", 21d), ("113", 26d), ("114", 1d), ("115", 0d) })
             {
                 TestHome.Server.SetDeviceValue(deviceRef, value);
             }
@@ -136,6 +170,32 @@ namespace ObbeRio.Tests
 
             OpenDeviceList(keepFiles: true);
             Assert.Equal("87%", Text(Card("Motion Sensor"), "device_status_text"));
+        }
+
+        [Fact]
+        public void TheDetailRefreshesADeviceWhoseBatteryTheListLeavesOut()
+        {
+            // an HSTouch device stays out of the list
+            var battery = ObbeRio.Server.Home.FindDevice(TestHome.Server.Home.FindSystem(TestHome.OnlineLicense), "122");
+            battery["misc"] = 2097152;
+            try
+            {
+                App.LogIn();
+                App.Menu("bottom_view_device_list");
+                Assert.True(AndroidHost.RunUntil(() => Names().Split(',').Length == 9), App.Screen);
+                DeviceMenu("Motion Sensor", "actions_device_information");
+                Assert.True(App.WaitFor<DeviceDetailActivity>(), App.Screen);
+                Assert.Equal("No Motion", App.View<TextView>("device_detail_status").Text);
+
+                TestHome.Server.SetDeviceValue("121", 255);
+                App.Tap("device_detail_refresh");
+                Assert.True(AndroidHost.RunUntil(() => App.View<TextView>("device_detail_status").Text == "Motion"), App.Screen);
+            }
+            finally
+            {
+                battery["misc"] = 0;
+                TestHome.Server.SetDeviceValue("121", 0);
+            }
         }
 
         private static void OpenDeviceList(bool keepFiles = false)

@@ -85,9 +85,20 @@ namespace ObbeRio.Tests
         [Fact]
         public void CamerasRefreshWhileShownAndTheDetailsPanAndTilt()
         {
-            App.LogIn();
-            App.Menu("bottom_view_camera_list");
-            Assert.True(AndroidHost.RunUntil(() => CameraNames() == "Front Door,Garden" && CameraItem(0).FindViewById<ImageView>(ResourceCatalog.GetId("Id", "ImageCameraListItem")).Drawable != null), App.Screen);
+            // a camera the system lists without an id is left out, the others stay
+            var cameras = (JArray)TestHome.Server.Home.FindSystem(TestHome.OnlineLicense)["cameras"];
+            var withoutId = new JObject(new JProperty("Name", "Hallway"), new JProperty("SupportsPanTilt", false));
+            cameras.Add(withoutId);
+            try
+            {
+                App.LogIn();
+                App.Menu("bottom_view_camera_list");
+                Assert.True(AndroidHost.RunUntil(() => CameraNames() == "Front Door,Garden" && CameraItem(0).FindViewById<ImageView>(ResourceCatalog.GetId("Id", "ImageCameraListItem")).Drawable != null), App.Screen);
+            }
+            finally
+            {
+                withoutId.Remove();
+            }
             var shown = SnapshotTime();
             Assert.True(AndroidHost.RunUntil(() => SnapshotTime() > shown, 15000), "the snapshot was not refreshed");
             App.Menu("bottom_view_device_list");
@@ -136,9 +147,15 @@ namespace ObbeRio.Tests
             App.LogIn();
             Speak("dashboards_voice_command", "all lights off");
             Assert.Equal("Running All Lights Off", AndroidHost.LastMessage.Text);
+            Speak("dashboards_voice_command", "what?");
+            Assert.Equal("Sorry, I did not understand \"what?\"", AndroidHost.CurrentDialog?.Message);
+            App.Button(DialogButtonType.Negative);
             App.Menu("bottom_view_device_list");
             Speak("ToolbarActionVoice", "turn on ceiling light");
             Assert.Equal("Ceiling Light is On", AndroidHost.LastMessage.Text);
+            Speak("ToolbarActionVoice", "what?");
+            Assert.Equal("Sorry, I did not understand \"what?\"", AndroidHost.CurrentDialog?.Message);
+            App.Button(DialogButtonType.Negative);
             App.Menu("bottom_view_camera_list");
             Speak("ActionCameraListVoice", "movie night");
             Assert.Equal("Running Movie Night", AndroidHost.LastMessage.Text);

@@ -1,4 +1,4 @@
-// Stands in for Android.App.Dialog: a window over the activity; Show makes it the host's current dialog.
+// Stands in for Android.App.Dialog: a window over the activity; Show (on the UI thread) makes it the host's current dialog.
 // AlertDialog (support library) fills in title, message, items and buttons through the virtual members.
 using System;
 using System.Collections.Generic;
@@ -64,6 +64,11 @@ namespace Android.App
 
 		public virtual void Show()
 		{
+			// as on a phone, a window is shown from the UI thread only
+			if (!AndroidHost.IsUiThread)
+			{
+				throw new InvalidOperationException("Only the UI thread may show a dialog");
+			}
 			if (IsShowing)
 			{
 				return;

@@ -171,6 +171,8 @@ namespace ObbeRio.Model.Data
 		//from the device list and stored here until the end of the session or user
 		//triggered refresh.
 		private Dictionary<string, byte[]> ImageMap { get; set; } = new Dictionary<string, byte[]>();
+		//Images are loaded from file and downloaded on different threads
+		private readonly object ImageMapLock = new object();
 
 		//WidgetMap
 		//Main data structure that holds all widget data
@@ -595,7 +597,16 @@ namespace ObbeRio.Model.Data
 				this.OnImageLoad();
 				if (neededImagePaths.Count > 0)
 				{
-					ImageBatchResponse batchResponse = await GetImagesBatchAsync(neededImagePaths.ToArray());
+					ImageBatchResponse batchResponse = new ImageBatchResponse { Images = new List<BatchImageFile>() };
+					try
+					{
+						batchResponse = await GetImagesBatchAsync(neededImagePaths.ToArray());
+					}
+					catch(Exception ex)
+					{
+						HsLog.Log(this, "Error while downloading status images");
+						HsLog.Log(ex);
+					}
 					int imageDownloadProgress = 0;
 					int imageDownloadMax = batchResponse.Images.Count;
 					this.OnImageLoad(imageDownloadProgress, imageDownloadMax);
@@ -890,7 +901,19 @@ namespace ObbeRio.Model.Data
 				}
 				//Otherwise sart refreshing devices again.
 				DeviceRefreshCancellationToken = new CancellationTokenSource();
-				Dictionary<string, HsDevice> newDeviceMap = await this.DownloadAllDevicesAsync();
+				Dictionary<string, HsDevice> newDeviceMap;
+				try
+				{
+					newDeviceMap = await this.DownloadAllDevicesAsync();
+				}
+				catch (Exception ex)
+				{
+					HsLog.Log(ex);
+					this.OnDeviceDataRefreshed(new HsmDeviceEventArgs(ex));
+					DeviceThread.Release();
+					this.StartDeviceRefreshLoop();
+					return;
+				}
 
 				//If the cancellation token got tripped while we were downloading all devices the new device map is no longer relevant.
 				if(DeviceRefreshCancellationToken.IsCancellationRequested)
@@ -969,6 +992,11 @@ namespace ObbeRio.Model.Data
 
 			foreach(HsDevice updatedDevice in updatedDevices.Values)
 			{
+				//An associated device left out of the cache (see DownloadAllDevicesAsync) stays out
+				if(!this.DeviceMap.ContainsKey(updatedDevice.Ref))
+				{
+					continue;
+				}
 				this.DeviceMap[updatedDevice.Ref].Update(updatedDevice);
 				OnDeviceDataRefreshed(new HsmDeviceEventArgs(updatedDevice));
 			}
@@ -1451,13 +1479,16 @@ namespace ObbeRio.Model.Data
 			{
 				byte[] imageBytes = await this.FileHelper.GetImageFileBytesAsync(this.ActiveSystem.FolderName, device.StatusImage);
 				//Cache it
-				if(!this.ImageMap.ContainsKey(device.StatusImage))
+				lock(this.ImageMapLock)
 				{
-					this.ImageMap.Add(device.StatusImage, imageBytes);
-				}
-				else
-				{
-					this.ImageMap[device.StatusImage] = imageBytes;
+					if(!this.ImageMap.ContainsKey(device.StatusImage))
+					{
+						this.ImageMap.Add(device.StatusImage, imageBytes);
+					}
+					else
+					{
+						this.ImageMap[device.StatusImage] = imageBytes;
+					}
 				}
 				this.OnImageUpdated(new HsmImageEventArgs(deviceRef, imageBytes));
 			}
@@ -1519,13 +1550,16 @@ namespace ObbeRio.Model.Data
 						imageBytes = await BravoBexApi.GetImageAsync(device.StatusImage, this.ActiveSystem, this.UserData);
 					}
 
-					if (!this.ImageMap.ContainsKey(device.StatusImage))
+					lock(this.ImageMapLock)
 					{
-						this.ImageMap.Add(device.StatusImage, imageBytes);
-					}
-					else
-					{
-						this.ImageMap[device.StatusImage] = imageBytes;
+						if (!this.ImageMap.ContainsKey(device.StatusImage))
+						{
+							this.ImageMap.Add(device.StatusImage, imageBytes);
+						}
+						else
+						{
+							this.ImageMap[device.StatusImage] = imageBytes;
+						}
 					}
 					ImageDownloadThread.Release();
 
@@ -1537,20 +1571,23 @@ namespace ObbeRio.Model.Data
 					HsLog.Log(this, ex.GetType().ToString());
 					HsLog.Log(this, ex.Source);
 					HsLog.Log(this, ex.Message);
-					if (!this.ImageMap.ContainsKey(device.StatusImage))
+					lock(this.ImageMapLock)
 					{
-						this.ImageMap.Add(device.StatusImage, null);
-					}
-					else if (this.ImageMap[device.StatusImage] == null)
-					{
-						//We already tried downloading this and it failed so mark it as failing again
-						this.ImageMap[device.StatusImage] = new byte[]{};
-					}
-					else
-					{
-						//We got an error downloading but this was the first time.  Mark it as NULL to try again.
-						HsLog.Log(this, "Error while downloading image " + device.StatusImage + " Will retry once more.");
-						this.ImageMap[device.StatusImage] = null;
+						if (!this.ImageMap.ContainsKey(device.StatusImage))
+						{
+							this.ImageMap.Add(device.StatusImage, null);
+						}
+						else if (this.ImageMap[device.StatusImage] == null)
+						{
+							//We already tried downloading this and it failed so mark it as failing again
+							this.ImageMap[device.StatusImage] = new byte[]{};
+						}
+						else
+						{
+							//We got an error downloading but this was the first time.  Mark it as NULL to try again.
+							HsLog.Log(this, "Error while downloading image " + device.StatusImage + " Will retry once more.");
+							this.ImageMap[device.StatusImage] = null;
+						}
 					}
 					ImageDownloadThread.Release();
 					OnImageUpdated(new HsmImageEventArgs(deviceRef));
@@ -1816,6 +1853,11 @@ namespace ObbeRio.Model.Data
 			}
 			CameraThread.WaitAsync(20000).ContinueWith(async (t) =>
 			{
+				//Both camera threads stayed busy: nothing was entered, so nothing is released
+				if(!t.Result)
+				{
+					return;
+				}
 				try
 				{
 					if(this.CameraRefreshCancellationToken.IsCancellationRequested)
@@ -1870,6 +1912,12 @@ namespace ObbeRio.Model.Data
 			}
 			CameraThread.WaitAsync(20000).ContinueWith(async (t) =>
 			{
+				//Both camera threads stayed busy: report the failed request without releasing a thread never entered
+				if(!t.Result)
+				{
+					this.OnCameraDataRefresh(new HsmCameraEventArgs(cameraId, new TimeoutException("Timeout while waiting for camera thread")));
+					return;
+				}
 				try
 				{
 					if(this.CameraRefreshCancellationToken.IsCancellationRequested)
@@ -2021,7 +2069,7 @@ namespace ObbeRio.Model.Data
 					//Assigning cached value since it is faster and will not cause an observable change if value is changed (null vs cache)
 				}
 
-				return cameras.ToDictionary(c => c.Id);
+				return cameras.Where(c => c.Id != null).ToDictionary(c => c.Id);
 			}
 			catch (Exception ex)
 			{

@@ -229,7 +229,7 @@ namespace ObbeRio.ViewModel
                         IsBusy = false;
                         if (!_tokenSource.IsCancellationRequested)
                         {
-                            OnStartMainPage();
+                            await OnStartMainPage();
                         }
                         else
                         {
@@ -294,7 +294,7 @@ namespace ObbeRio.ViewModel
                         if (!_tokenSource.IsCancellationRequested)
                         {
                             User = new HsUser(username, password);
-                            OnStartMainPage();
+                            await OnStartMainPage();
                         }
                         else
                         {

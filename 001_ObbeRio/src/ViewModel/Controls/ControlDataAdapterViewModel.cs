@@ -112,7 +112,8 @@ namespace ObbeRio.ViewModel.Controls
 
             if (Controls.Count > 1)
             {
-                var columnCount = 1;
+                var firstControl = this.Controls[0];
+                var columnCount = (firstControl.ControlLocColumn > 0 ? firstControl.ControlLocColumn - 1 : 0) + (firstControl.ControlLocColumnSpan > 0 ? firstControl.ControlLocColumnSpan : 1);
                 var rowCount = 1;
 
                 for (int index = 1; index < Controls.Count; index++)

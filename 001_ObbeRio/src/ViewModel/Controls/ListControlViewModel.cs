@@ -18,8 +18,8 @@ namespace ObbeRio.ViewModel.Controls
             DeviceName = !DataStore.DeviceMap.ContainsKey(Ref)
                 ? "???"
                 : DataStore.DeviceMap[Ref].Name;
-            var rowMin = 1;
-            var colMin = 1;
+            var rowMin = int.MaxValue;
+            var colMin = int.MaxValue;
             var colSpanMax = 1;
 
             ControlItems = new List<ListHsMobileControlItem>();
@@ -46,8 +46,8 @@ namespace ObbeRio.ViewModel.Controls
 
             SelectedItem = ControlItems[initialSelection];
 
-            ControlLocRow = rowMin;
-            ControlLocColumn = colMin;
+            ControlLocRow = rowMin == int.MaxValue ? 1 : rowMin;
+            ControlLocColumn = colMin == int.MaxValue ? 1 : colMin;
             ControlLocColumnSpan = colSpanMax;
             LabelText = SelectedItem.Label;
         }
@@ -157,7 +157,7 @@ namespace ObbeRio.ViewModel.Controls
 
             //do the list box item calculation
             int LoopCounter = 0;
-            for (double counter = _StartValue; counter <= _EndValue; counter += Divider)
+            for (double counter = _StartValue; revparsed ? counter >= _EndValue : counter <= _EndValue; counter += Divider)
             {
                 LoopCounter++;
                 if (LoopCounter > 1000) { break; }
@@ -166,7 +166,7 @@ namespace ObbeRio.ViewModel.Controls
                 {
                     ListRange.Add(counter);
                 }
-                else if (counter + Divider > _EndValue)
+                else if (revparsed ? counter + Divider < _EndValue : counter + Divider > _EndValue)
                 {
                     ListRange.Add(counter);
                 }

@@ -28,6 +28,11 @@ namespace ObbeRio.Droid.WidgetCreateEdit
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // Recreated by the system without its view model: no form, the activity puts a new one in its place
+            if (ViewModel == null)
+            {
+                return null;
+            }
             View view = inflater.Inflate(Resource.Layout.WidgetCreateEdit_Device, container, false);
 
             ImageSourceStatus = view.FindViewById<ImageView>(Resource.Id.SourceStatus_Image);
@@ -140,6 +145,10 @@ namespace ObbeRio.Droid.WidgetCreateEdit
         public override void OnDestroyView()
         {
             base.OnDestroyView();
+            if (ViewModel == null)
+            {
+                return;
+            }
             ViewModel.PrimaryDeviceChange -= OnPrimaryDeviceChange;
             ViewModel.WidgetStatusImageLoad -= OnWidgetStatusImageLoad;
             ViewModel.StatusImageLoad -= OnStatusImageLoad;

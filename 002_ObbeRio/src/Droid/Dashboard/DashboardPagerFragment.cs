@@ -205,7 +205,7 @@ namespace ObbeRio.Droid.Dashboard
 
         void OnToolbarNavigationClick(object sender, Toolbar.NavigationClickEventArgs e)
         {
-            OpenDrawerAction();
+            OpenDrawerAction?.Invoke();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)
@@ -285,7 +285,7 @@ namespace ObbeRio.Droid.Dashboard
                 IList<string> voiceResults = data.GetStringArrayListExtra("android.speech.extra.RESULTS");
                 Util.HsLog.Log(this, "Voice Command: " + voiceResults[0]);
 
-                ViewModel.SendVoiceCommand(voiceResults[0]).ContinueWith(OnVoiceCommandComplete);
+                ViewModel.SendVoiceCommand(voiceResults[0]).ContinueWith(OnVoiceCommandComplete, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
 

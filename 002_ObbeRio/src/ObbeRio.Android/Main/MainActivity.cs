@@ -79,8 +79,9 @@ namespace ObbeRio.Droid.Main
             _eventListPage = EventListFragment.NewInstance(OpenDrawer);
             _cameraListPage = CameraListFragment.NewInstance(OpenDrawer);
 
+            // Replace: a page the system restored, without its drawer action, gives way to the new one
             SupportFragmentManager.BeginTransaction().
-                                   Add(Resource.Id.main_page_content, _dashboardPage).
+                                   Replace(Resource.Id.main_page_content, _dashboardPage).
                                    Commit();
             
         }

@@ -95,7 +95,12 @@ namespace ObbeRio.Droid.SystemSelect
         SystemList Systems;
         string DefaultSystem;
 
-        public ISystemSelectDialogListener Listener { get; set; }
+        ISystemSelectDialogListener listener;
+        // A dialog the system recreated has no listener handed to it: its activity listens
+        public ISystemSelectDialogListener Listener { get => listener ?? Activity as ISystemSelectDialogListener; set => listener = value; }
+
+        // The listener hears once how the dialog ended: a selection, or one cancel
+        bool IsListenerDone;
 
         public static SystemSelectDialog NewInstance(ISystemSelectDialogListener listener)
         {
@@ -177,13 +182,21 @@ namespace ObbeRio.Droid.SystemSelect
 
         public override void OnCancel(IDialogInterface dialog)
         {
-            Listener.OnCancelSystemSelect();
+            if (!IsListenerDone)
+            {
+                IsListenerDone = true;
+                Listener.OnCancelSystemSelect();
+            }
             base.OnCancel(dialog);
         }
 
         public override void OnDismiss(IDialogInterface dialog)
         {
-            Listener.OnCancelSystemSelect();
+            if (!IsListenerDone)
+            {
+                IsListenerDone = true;
+                Listener.OnCancelSystemSelect();
+            }
             base.OnDismiss(dialog);
         }
 
@@ -191,6 +204,7 @@ namespace ObbeRio.Droid.SystemSelect
         {
             if (args.IsSelectingSystem)
             {
+                IsListenerDone = true;
                 Listener.OnSelectSystem(args.System);
                 Dismiss();
             }

@@ -22,7 +22,7 @@ namespace ObbeRio.Droid
 
         public int ColumnWidthPixels { get; set; }
         public int RowHeightPixels { get; set; }
-        private int Margin => (int)Density * 18;
+        private int Margin => (int)(Density * 18);
 
         public ResizeThumbTouchListener(ERectangleSide side, Action<string, int, int, int, int> resizeWidgetMethod,
             Func<string, int, int, int, int, bool> canResizeInCellMethod, View resizeContainer, Widget widget, Android.Graphics.Rect window)

@@ -113,6 +113,17 @@ namespace ObbeRio.Droid.Dashboard
 
         public void SetViewModel(ThermostatWidgetViewModel viewModel)
         {
+            // The holder leaves the view model it showed before (or the same one, bound again)
+            if (ViewModel != null)
+            {
+                ViewModel.ModeImageLoad -= OnModeImageLoad;
+                ViewModel.ModeControlImageLoad -= OnModeControlImageLoad;
+                ViewModel.FanModeImageLoad -= OnFanModeImageLoad;
+                ViewModel.FanModeControlImageLoad -= OnFanModeControlImageLoad;
+                ViewModel.BatteryImageLoad -= OnBatteryImageLoad;
+                ViewModel.HeatSetpointChange -= OnHeatSetpointChange;
+                ViewModel.CoolSetpointChange -= OnCoolSetpointChange;
+            }
             ViewModel = viewModel;
             WidgetId = ViewModel.WidgetId;
 

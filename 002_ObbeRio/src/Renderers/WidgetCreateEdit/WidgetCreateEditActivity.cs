@@ -94,7 +94,11 @@ namespace ObbeRio.Droid.WidgetCreateEdit
         {
             base.OnStart();
 
-            StartAsync();
+            // Coming back to the screen keeps the form and its edits
+            if (Fragment == null)
+            {
+                StartAsync();
+            }
         }
 
         async Task StartAsync()
@@ -189,7 +193,7 @@ namespace ObbeRio.Droid.WidgetCreateEdit
                 return;
             }
 
-            SupportFragmentManager.BeginTransaction().Add(Resource.Id.frame_content, Fragment).Commit();
+            SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_content, Fragment).Commit();
         }
 
         public override bool OnCreateOptionsMenu(Android.Views.IMenu menu)

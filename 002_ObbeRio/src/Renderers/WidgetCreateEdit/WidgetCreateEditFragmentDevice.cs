@@ -31,6 +31,11 @@ namespace ObbeRio.Droid.WidgetCreateEdit
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // Recreated by the system without its view model: no form, the activity puts a new one in its place
+            if (ViewModel == null)
+            {
+                return null;
+            }
             View view = inflater.Inflate(Resource.Layout.widget_edit_event, container, false);
 
             TextSourceName = view.FindViewById<TextView>(Resource.Id.text_source_name);

@@ -59,6 +59,11 @@ namespace ObbeRio.Droid.WidgetCreateEdit
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // Recreated by the system without its view model: no form, the activity puts a new one in its place
+            if (ViewModel == null)
+            {
+                return null;
+            }
             View view = inflater.Inflate(Resource.Layout.widget_edit_device_thermostat, container, false);
 
             ImageSourceStatus = view.FindViewById<ImageView>(Resource.Id.image_source_status);
@@ -110,6 +115,10 @@ namespace ObbeRio.Droid.WidgetCreateEdit
         public override void OnStart()
         {
             base.OnStart();
+            if (ViewModel == null)
+            {
+                return;
+            }
 
             ViewModel.ModeImageLoad += OnModeImageLoad;
 
@@ -119,6 +128,10 @@ namespace ObbeRio.Droid.WidgetCreateEdit
         public override void OnStop()
         {
             base.OnStop();
+            if (ViewModel == null)
+            {
+                return;
+            }
 
             ViewModel.ModeImageLoad -= OnModeImageLoad;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Security.Authentication;
 using System.Text;
@@ -148,7 +149,7 @@ namespace ObbeRio.Model.Data
             {
                 using (var client = new ConfigurableWebClient())
                 {
-                    return client.DownloadData(url);
+                    return await client.DownloadDataTaskAsync(url);
                 }
             }
             catch (Exception e)
@@ -480,7 +481,7 @@ namespace ObbeRio.Model.Data
             {
                 var responseString =
                     await GetRequestWithAuthAsync(
-                        new Uri(string.Format(UrlControlByIndex, system.Url, deviceRef, value, controlValue, user.EncodedUsername,
+                        new Uri(string.Format(CultureInfo.InvariantCulture, UrlControlByIndex, system.Url, deviceRef, value, controlValue, user.EncodedUsername,
                             user.EncodedPassword, system.License)), user.AuthorizationString);
 
                 var data = JsonConvert.DeserializeObject<BravoBexDeviceList>(responseString);
@@ -511,7 +512,7 @@ namespace ObbeRio.Model.Data
             {
                 var responseString =
                     await GetRequestWithAuthAsync(
-                        new Uri(string.Format(UrlControlByValue, system.Url, deviceRef, value, user.EncodedUsername,
+                        new Uri(string.Format(CultureInfo.InvariantCulture, UrlControlByValue, system.Url, deviceRef, value, user.EncodedUsername,
                             user.EncodedPassword, system.License)), user.AuthorizationString);
 
                 var data = JsonConvert.DeserializeObject<BravoBexDeviceList>(responseString);

@@ -87,13 +87,15 @@ namespace ObbeRio.Model.Systems
                 if (dns == null || dns?.AddressList.Length < 1)
                     throw new InvalidOperationException("DNS name resolution failed");
 
+                // an IPv6 address goes in brackets in a URL
+                string host = dns.AddressList[0].AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? "[" + dns.AddressList[0] + "]" : dns.AddressList[0].ToString();
                 if (splitTarget.Length > 1)
                 {
-                    urlString = prefix + dns.AddressList[0] + ":" + splitTarget[1] + "/";
+                    urlString = prefix + host + ":" + splitTarget[1] + "/";
                 }
                 else
                 {
-                    urlString = prefix + dns.AddressList[0] + "/";
+                    urlString = prefix + host + "/";
                 }
 
                 if (Uri.IsWellFormedUriString(urlString, UriKind.Absolute))

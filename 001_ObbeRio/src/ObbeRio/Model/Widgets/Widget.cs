@@ -64,6 +64,7 @@ namespace ObbeRio.Model
             ColumnSpan = widget.ColumnSpan;
             ShowName = widget.ShowName;
             ShowStatusImage = widget.ShowStatusImage;
+            ConfirmBeforeControl = widget.ConfirmBeforeControl;
         }
 
         [JsonConstructor]

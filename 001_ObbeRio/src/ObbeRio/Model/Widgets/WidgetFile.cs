@@ -29,6 +29,14 @@ namespace ObbeRio.Model
                 {
                     DeviceWidgets.Add(deviceWidget);
                 }
+                else if (widget is EventWidget eventWidget)
+                {
+                    EventWidgets.Add(eventWidget);
+                }
+                else if (widget is CameraWidget cameraWidget)
+                {
+                    CameraWidgets.Add(cameraWidget);
+                }
             }
             
             Dashboards = dashboards;

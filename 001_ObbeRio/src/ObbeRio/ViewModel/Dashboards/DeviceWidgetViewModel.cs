@@ -239,6 +239,7 @@ namespace ObbeRio.ViewModel.Dashboards
                 {
                     ControlsAdapterViewModel = new ControlDataAdapterViewModel(PrimaryDevice.Ref);
                     ControlPairCount = PrimaryDevice.ControlPairs.Count;
+                    IsControlGridVisible = Widget.ShowControls;
                 }
                 else
                 {
@@ -255,6 +256,7 @@ namespace ObbeRio.ViewModel.Dashboards
                 {
                     ControlsAdapterViewModel = new ControlDataAdapterViewModel(Device.Ref);
                     ControlPairCount = Device.ControlPairs.Count;
+                    IsControlGridVisible = Widget.ShowControls;
                 }
                 else
                 {

@@ -325,15 +325,20 @@ namespace ObbeRio.ViewModel.Devices
                 OnFanModeImageLoad();
             }
         }
-        private Timer Timer = new Timer(5000);
+        // One pending update per setpoint device: a change of the other setpoint does not drop it
+        private Dictionary<string, Timer> Timers = new Dictionary<string, Timer>();
         private void UpdateSetpoint(HsDevice device, double newValue)
         {
-            Timer?.Stop();
-            Timer = new Timer(5000);
-            Timer.AutoReset = false;
-            Timer.Start();
+            if (Timers.ContainsKey(device.Ref))
+            {
+                Timers[device.Ref].Stop();
+            }
+            var timer = new Timer(5000);
+            Timers[device.Ref] = timer;
+            timer.AutoReset = false;
+            timer.Start();
 
-            Timer.Elapsed += (sender, args) =>
+            timer.Elapsed += (sender, args) =>
             {
                 
                     HsLog.Log(this, "Update executing after 5 seconds for device: " + device.Ref);

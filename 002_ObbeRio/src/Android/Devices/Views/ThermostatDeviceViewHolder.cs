@@ -132,6 +132,7 @@ namespace ObbeRio.Droid.Devices.Views
             {
                 return;
             }
+            Recycle();
             ViewModel = viewModel;
             ViewModel.ModeImageLoad += OnModeImageLoad;
             ViewModel.ModeControlImageLoad += OnModeControlImageLoad;
@@ -157,6 +158,14 @@ namespace ObbeRio.Droid.Devices.Views
             {
                 return;
             }
+
+            ViewModel.ModeImageLoad -= OnModeImageLoad;
+            ViewModel.ModeControlImageLoad -= OnModeControlImageLoad;
+            ViewModel.FanModeImageLoad -= OnFanModeImageLoad;
+            ViewModel.FanModeControlImageLoad -= OnFanModeControlImageLoad;
+            ViewModel.BatteryImageLoad -= OnBatteryImageLoad;
+            ViewModel.HeatSetpointChange -= OnHeatSetpointChange;
+            ViewModel.CoolSetpointChange -= OnCoolSetpointChange;
         }
 
         #endregion
@@ -214,6 +223,7 @@ namespace ObbeRio.Droid.Devices.Views
             }
             else
             {
+                View.Post(() => { StatusBar.Visibility = ViewStates.Gone; });
                 StatusBarDevices.Visibility = ViewStates.Gone;
             }
 

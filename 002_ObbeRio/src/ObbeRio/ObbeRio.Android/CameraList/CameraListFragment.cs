@@ -173,7 +173,7 @@ namespace ObbeRio.Droid.CameraList
 
         private void OnToolbarNavigationClick(object sender, NavigationClickEventArgs e)
         {
-            OpenDrawerAction.Invoke();
+            OpenDrawerAction?.Invoke();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

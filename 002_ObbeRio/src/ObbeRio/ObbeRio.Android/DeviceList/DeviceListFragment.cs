@@ -340,7 +340,7 @@ namespace ObbeRio.Droid.DeviceList
 
 				HsLog.Log(this, "Voice Command: " + results[0]);
 
-				ViewModel.SendVoiceCommand(results[0]).ContinueWith(OnVoiceCommandComplete);
+				ViewModel.SendVoiceCommand(results[0]).ContinueWith(OnVoiceCommandComplete, TaskScheduler.FromCurrentSynchronizationContext());
 			}
 		}
 
@@ -420,7 +420,7 @@ namespace ObbeRio.Droid.DeviceList
 
 		private void OnToolbarNavigationClick(object sender, Toolbar.NavigationClickEventArgs args)
 		{
-			OpenDrawerAction();
+			OpenDrawerAction?.Invoke();
 		}
 
 		public override bool OnOptionsItemSelected(IMenuItem item)

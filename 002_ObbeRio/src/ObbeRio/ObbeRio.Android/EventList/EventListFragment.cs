@@ -107,7 +107,7 @@ namespace ObbeRio.Droid.EventList
 
 		private void OnToolbarNavigationClick(object sender, Toolbar.NavigationClickEventArgs e)
 		{
-			OpenDrawerAction.Invoke();
+			OpenDrawerAction?.Invoke();
 		}
 
 		public override bool OnOptionsItemSelected(IMenuItem item)

@@ -530,6 +530,7 @@ namespace ObbeRio.Droid.Dashboard
                 ResizeContainer.Visibility = ViewStates.Gone;
             });
             IsResizing = false;
+            ToggleSwipeAction?.Invoke(true);
             ViewModel.SelectedWidgetId = string.Empty;
             if (ScrollView != null)
             {
@@ -541,7 +542,7 @@ namespace ObbeRio.Droid.Dashboard
         {
             ResizeContainer.Post(() =>
             {
-                var paddingInPixels = (int)ViewModel.ScreenDensity * 18;
+                var paddingInPixels = (int)(ViewModel.ScreenDensity * 18);
 
                 var containerViewHeightPixels = widget.RowSpan * ViewModel.RowHeightPixels + paddingInPixels * 2;
                 var containerViewWidthPixels = widget.ColumnSpan * ViewModel.ColumnWidthPixels + paddingInPixels * 2;

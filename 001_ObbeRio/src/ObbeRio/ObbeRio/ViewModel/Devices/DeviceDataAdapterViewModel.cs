@@ -142,15 +142,86 @@ namespace ObbeRio.ViewModel.Devices
                     return;
                 }
 
-                HsLog.Log(this, "Binding thread");
-
-                var devicesRefs = DataStore.DeviceMap.Values.Where(d => d.IsTopLevelDevice).Select(device => device.Ref).ToList();
-
-                HsLog.Log(this, $"Refreshing {devicesRefs.Count} devices");
-                
-                List<HsDevice> filteredDevices;
-                if (SelectedFilter.IsEmptyFilter)
+                try
                 {
+                    HsLog.Log(this, "Binding thread");
+
+                    var devicesRefs = DataStore.DeviceMap.Values.Where(d => d.IsTopLevelDevice).Select(device => device.Ref).ToList();
+
+                    HsLog.Log(this, $"Refreshing {devicesRefs.Count} devices");
+                
+                    List<HsDevice> filteredDevices;
+                    if (SelectedFilter.IsEmptyFilter)
+                    {
+                        foreach (var deviceRef in devicesRefs)
+                        {
+                            if (DataStore.DeviceMap[deviceRef].IsThermostat)
+                            {
+                                try
+                                {
+                                    newDeviceList.Add(new ThermostatViewModel(deviceRef));
+                                }
+                                catch (Exception ex)
+                                {
+                                    HsLog.Log(ex);
+                                    newDeviceList.Add(new DeviceViewModel());
+                                }
+                            }
+                            else
+                            {
+                                try
+                                {
+                                    newDeviceList.Add(new DeviceViewModel(deviceRef, false));
+                                }
+                                catch (Exception ex)
+                                {
+                                    HsLog.Log(ex);
+                                    newDeviceList.Add(new DeviceViewModel());
+                                }
+                            }
+                        }
+                        Devices = newDeviceList;
+                        HsLog.Log(this, "Releasing bound thread");
+                        WorkThread.Release();
+                        try
+                        {
+                            DataRefresh?.Invoke(this, EventArgs.Empty);
+                        }
+                        catch (Exception ex)
+                        {
+                            HsLog.Log(this, "Error while notifying subscribers about data refresh");
+                            HsLog.Log(ex);
+                        }
+
+                        return;
+                    }
+
+                    if (DataStore.ActiveSystem.IsLocation1First)
+                    {
+                        filteredDevices = DataStore.DeviceMap.Values.ToList()
+                                                   .Where(d => string.IsNullOrWhiteSpace(SelectedFilter.Location1Filter) || d.Location.Equals(SelectedFilter.Location1Filter))
+                                                   .Where(d => string.IsNullOrWhiteSpace(SelectedFilter.Location2Filter) || d.Location2.Equals(SelectedFilter.Location2Filter))
+                                                   .Where(d => string.IsNullOrWhiteSpace(SelectedFilter.TextFilter)
+                                                            || d.Location.CaseInsensitiveContains(SelectedFilter.TextFilter) 
+                                                            || d.Location2.CaseInsensitiveContains(SelectedFilter.TextFilter)
+                                                            || d.Name.CaseInsensitiveContains(SelectedFilter.TextFilter)
+                                                         )
+                                                   .ToList();
+                    }
+                    else
+                    {
+                        filteredDevices = DataStore.DeviceMap.Values.ToList()
+                                                   .Where(d => SelectedFilter.Location1Filter.IsEmpty() || d.Location2.Equals(SelectedFilter.Location1Filter))
+                                                   .Where(d => SelectedFilter.Location2Filter.IsEmpty() || d.Location.Equals(SelectedFilter.Location2Filter))
+                                                   .Where(d => SelectedFilter.TextFilter.IsEmpty()
+                                                            || d.Location.CaseInsensitiveContains(SelectedFilter.TextFilter)
+                                                            || d.Location2.CaseInsensitiveContains(SelectedFilter.TextFilter)
+                                                            || d.Name.CaseInsensitiveContains(SelectedFilter.TextFilter)
+                                                         )
+                                                   .ToList();
+                    }
+                
+                    devicesRefs = filteredDevices.Where(d => d.IsTopLevelDevice).Select(device => device.Ref).ToList();
                     foreach (var deviceRef in devicesRefs)
                     {
                         if (DataStore.DeviceMap[deviceRef].IsThermostat)
@@ -158,24 +229,23 @@ namespace ObbeRio.ViewModel.Devices
                             try
                             {
                                 newDeviceList.Add(new ThermostatViewModel(deviceRef));
+                                continue;
                             }
                             catch (Exception ex)
                             {
                                 HsLog.Log(ex);
                                 newDeviceList.Add(new DeviceViewModel());
+                                continue;
                             }
                         }
-                        else
+                        try
                         {
-                            try
-                            {
-                                newDeviceList.Add(new DeviceViewModel(deviceRef, false));
-                            }
-                            catch (Exception ex)
-                            {
-                                HsLog.Log(ex);
-                                newDeviceList.Add(new DeviceViewModel());
-                            }
+                            newDeviceList.Add(new DeviceViewModel(deviceRef, false));
+                        }
+                        catch (Exception ex)
+                        {
+                            HsLog.Log(ex);
+                            newDeviceList.Add(new DeviceViewModel());
                         }
                     }
                     Devices = newDeviceList;
@@ -190,75 +260,13 @@ namespace ObbeRio.ViewModel.Devices
                         HsLog.Log(this, "Error while notifying subscribers about data refresh");
                         HsLog.Log(ex);
                     }
-
-                    return;
-                }
-
-                if (DataStore.ActiveSystem.IsLocation1First)
-                {
-                    filteredDevices = DataStore.DeviceMap.Values.ToList()
-                                               .Where(d => string.IsNullOrWhiteSpace(SelectedFilter.Location1Filter) || d.Location.Equals(SelectedFilter.Location1Filter))
-                                               .Where(d => string.IsNullOrWhiteSpace(SelectedFilter.Location2Filter) || d.Location2.Equals(SelectedFilter.Location2Filter))
-                                               .Where(d => string.IsNullOrWhiteSpace(SelectedFilter.TextFilter)
-                                                        || d.Location.CaseInsensitiveContains(SelectedFilter.TextFilter) 
-                                                        || d.Location2.CaseInsensitiveContains(SelectedFilter.TextFilter)
-                                                        || d.Name.CaseInsensitiveContains(SelectedFilter.TextFilter)
-                                                     )
-                                               .ToList();
-                }
-                else
-                {
-                    filteredDevices = DataStore.DeviceMap.Values.ToList()
-                                               .Where(d => SelectedFilter.Location1Filter.IsEmpty() || d.Location2.Equals(SelectedFilter.Location1Filter))
-                                               .Where(d => SelectedFilter.Location2Filter.IsEmpty() || d.Location.Equals(SelectedFilter.Location2Filter))
-                                               .Where(d => SelectedFilter.TextFilter.IsEmpty()
-                                                        || d.Location.CaseInsensitiveContains(SelectedFilter.TextFilter)
-                                                        || d.Location2.CaseInsensitiveContains(SelectedFilter.TextFilter)
-                                                        || d.Name.CaseInsensitiveContains(SelectedFilter.TextFilter)
-                                                     )
-                                               .ToList();
-                }
-                
-                devicesRefs = filteredDevices.Where(d => d.IsTopLevelDevice).Select(device => device.Ref).ToList();
-                foreach (var deviceRef in devicesRefs)
-                {
-                    if (DataStore.DeviceMap[deviceRef].IsThermostat)
-                    {
-                        try
-                        {
-                            newDeviceList.Add(new ThermostatViewModel(deviceRef));
-                            continue;
-                        }
-                        catch (Exception ex)
-                        {
-                            HsLog.Log(ex);
-                            newDeviceList.Add(new DeviceViewModel());
-                            continue;
-                        }
-                    }
-                    try
-                    {
-                        newDeviceList.Add(new DeviceViewModel(deviceRef, false));
-                    }
-                    catch (Exception ex)
-                    {
-                        HsLog.Log(ex);
-                        newDeviceList.Add(new DeviceViewModel());
-                    }
-                }
-                Devices = newDeviceList;
-                HsLog.Log(this, "Releasing bound thread");
-                WorkThread.Release();
-                try
-                {
-                    DataRefresh?.Invoke(this, EventArgs.Empty);
                 }
                 catch (Exception ex)
                 {
-                    HsLog.Log(this, "Error while notifying subscribers about data refresh");
+                    HsLog.Log(this, "Error while building the device list");
                     HsLog.Log(ex);
+                    WorkThread.Release();
                 }
-
             });
         }
 
@@ -294,7 +302,7 @@ namespace ObbeRio.ViewModel.Devices
                 try
                 {
 
-                    var device = DataStore.DeviceMap[deviceRef];
+                    DataStore.DeviceMap.TryGetValue(deviceRef, out var device);
 
                     // try to find by passed ref, useful in case of removal
                     string targetDeviceRef = deviceRef;
