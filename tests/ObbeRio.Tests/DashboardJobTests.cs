@@ -81,8 +81,7 @@ namespace ObbeRio.Tests
 
             // held, it shows the widget menu; moved, it is dragged and dropped on the cell at column 2, row 1
             Touch("name_text", MotionEventActions.Down);
-            App.Idle(700);
-            Assert.Contains("#menu_widget_resize", App.Screen);
+            Assert.True(AndroidHost.RunUntil(() => App.Screen.Contains("#menu_widget_resize")), App.Screen);
             Touch("name_text", MotionEventActions.Move, 300, 300);
             Assert.NotNull(AndroidHost.CurrentDrag);
             Assert.True(AndroidHost.DropOn(App.View<View>("layout_dashboard_cells"), 600, 350));
@@ -90,7 +89,7 @@ namespace ObbeRio.Tests
 
             // the left thumb widens it to column 1
             Touch("name_text", MotionEventActions.Down);
-            App.Idle(700);
+            Assert.True(AndroidHost.RunUntil(() => App.Screen.Contains("#menu_widget_resize")), App.Screen);
             App.Menu("menu_widget_resize");
             Touch("name_text", MotionEventActions.Up);
             Touch("resize_thumb_left", MotionEventActions.Down);
