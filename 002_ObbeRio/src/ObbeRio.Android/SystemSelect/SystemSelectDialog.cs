@@ -182,22 +182,24 @@ namespace ObbeRio.Droid.SystemSelect
 
         public override void OnCancel(IDialogInterface dialog)
         {
-            if (!IsListenerDone)
-            {
-                IsListenerDone = true;
-                Listener.OnCancelSystemSelect();
-            }
+            CancelSystemSelectOnce();
             base.OnCancel(dialog);
         }
 
         public override void OnDismiss(IDialogInterface dialog)
+        {
+            CancelSystemSelectOnce();
+            base.OnDismiss(dialog);
+        }
+
+        // Back sends both a cancel and a dismissal, and a selection a dismissal: the listener hears of one cancel at most
+        void CancelSystemSelectOnce()
         {
             if (!IsListenerDone)
             {
                 IsListenerDone = true;
                 Listener.OnCancelSystemSelect();
             }
-            base.OnDismiss(dialog);
         }
 
         void OnListItemClick(object sender, SystemListClickEventArgs args)
