@@ -212,7 +212,7 @@ namespace ObbeRio.Droid.Dashboard
             {
                 ViewModel.GetModeControlImageAsync();
 
-                var modeControlAdapter = new ThermostatControlAdapter(ViewModel.ModeControlsAdapter);
+                var modeControlAdapter = new ThermostatControlAdapter(ViewModel.ModeControlsAdapterViewModel);
                 View.Post(() =>
                 {
                     ModeControlImage.Visibility = ViewStates.Visible;
@@ -233,7 +233,7 @@ namespace ObbeRio.Droid.Dashboard
             {
                 ViewModel.GetFanModeControlImageAsync();
 
-                var fanModeControlAdapter = new ThermostatControlAdapter(ViewModel.FanModeControlsAdapter);
+                var fanModeControlAdapter = new ThermostatControlAdapter(ViewModel.FanModeControlsAdapterViewModel);
                 View.Post(() =>
                 {
                     FanModeControlImage.Visibility = ViewStates.Visible;

@@ -151,10 +151,10 @@ namespace ObbeRio.ViewModel
                     {
                         if (DataStore.UserData == null && !string.IsNullOrWhiteSpace(DefaultSystem))
                         {
-                            BravoBexSystem s = list.Systems.Find(system => system.License == DefaultSystem);
-                            if (s != null)
+                            BravoBexSystem defaultSystem = list.Systems.Find(system => system.License == DefaultSystem);
+                            if (defaultSystem != null)
                             {
-                                ConnectToSystemByLicense(new HsmSystem(s));
+                                ConnectToSystemByLicense(new HsmSystem(defaultSystem));
                             }
                             else
                             {
@@ -396,8 +396,7 @@ namespace ObbeRio.ViewModel
 
         private void OnProgressUpdate(string text, int[] stepProgress, int[] overallProgress)
         {
-            LoginProgressEventArgs args = new LoginProgressEventArgs(text, stepProgress, overallProgress);
-            ProgressUpdate?.Invoke(this, args);
+            ProgressUpdate?.Invoke(this, new LoginProgressEventArgs(text, stepProgress, overallProgress));
         }
 
         private void OnProgressUpdate()

@@ -58,7 +58,7 @@ namespace ObbeRio.Droid.Devices.Data
 
         public override long GetItemId(int position)
         {
-            var deviceRef = ViewModel.GetDeviceRefById(position);
+            var deviceRef = ViewModel.GetDeviceRefByPosition(position);
 
             if (deviceRef != -1)
             {

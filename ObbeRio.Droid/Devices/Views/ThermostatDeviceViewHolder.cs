@@ -235,7 +235,7 @@ namespace ObbeRio.Droid.Devices.Views
             if (ViewModel.IsModeControlGridVisible)
             {
                 ViewModel.GetModeControlImageAsync();
-                var adapter = new ThermostatControlAdapter(ViewModel.ModeControlsAdapter);
+                var adapter = new ThermostatControlAdapter(ViewModel.ModeControlsAdapterViewModel);
                 ModeControlImage.Visibility = ViewStates.Visible;
                 ModeControls.Visibility = ViewStates.Visible;
                 ModeControls.SetAdapter(adapter);
@@ -249,7 +249,7 @@ namespace ObbeRio.Droid.Devices.Views
             if (ViewModel.IsFanModeControlGridVisible)
             {
                 ViewModel.GetFanModeControlImageAsync();
-                var adapter = new ThermostatControlAdapter(ViewModel.FanModeControlsAdapter);
+                var adapter = new ThermostatControlAdapter(ViewModel.FanModeControlsAdapterViewModel);
                 FanModeControlImage.Visibility = ViewStates.Visible;
                 FanModeControls.Visibility = ViewStates.Visible;
                 FanModeControls.SetAdapter(adapter);

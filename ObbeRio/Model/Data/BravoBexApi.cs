@@ -628,9 +628,7 @@ namespace ObbeRio.Model.Data
                         new Uri(string.Format(UrlSetDeviceProperty, system.Url, deviceRef, property, value, user.EncodedUsername,
                             user.EncodedPassword, system.License)), user.AuthorizationString);
 
-                var data = JsonConvert.DeserializeObject<JsonResponse>(responseString);
-
-                return data;
+                return JsonConvert.DeserializeObject<JsonResponse>(responseString);
             }
             catch (Exception e)
             {
@@ -649,9 +647,7 @@ namespace ObbeRio.Model.Data
                         new Uri(string.Format(UrlGetEvents, system.Url, user.EncodedUsername,
                             user.EncodedPassword, system.License)), user.AuthorizationString);
 
-                var data = JsonConvert.DeserializeObject<BravoBexEventList>(responseString);
-
-                return data;
+                return JsonConvert.DeserializeObject<BravoBexEventList>(responseString);
             }
             catch (Exception e)
             {
@@ -798,9 +794,7 @@ namespace ObbeRio.Model.Data
 
                 var responseString = await PostRequest(uri, jsonRequest, user.AuthorizationString, system.License);
 
-                var result = JsonConvert.DeserializeObject<ImageBatchResponse>(responseString);
-
-                return result;
+                return JsonConvert.DeserializeObject<ImageBatchResponse>(responseString);
             }
             catch (Exception e)
             {
@@ -810,13 +804,13 @@ namespace ObbeRio.Model.Data
             }
         }
 
-        public static async Task<BravoBexDevice> ControlDeviceByValue(ControlByValue cc, HsmSystem system, HsUser user)
+        public static async Task<BravoBexDevice> ControlDeviceByValue(ControlByValue request, HsmSystem system, HsUser user)
         {
             try
             {
                 var uri = new Uri(string.Format(UrlPostControl, system.Url));
 
-                var jsonRequest = JsonConvert.SerializeObject(cc);
+                var jsonRequest = JsonConvert.SerializeObject(request);
 
                 var responseString = await PostRequest(uri, jsonRequest, user.AuthorizationString, system.License);
 
@@ -829,7 +823,7 @@ namespace ObbeRio.Model.Data
 
                 if (data?.Devices == null || data.Devices.Count < 1)
                 {
-                    throw new HsmException("Bad data returned. Error while controlling device " + cc.DeviceRef);
+                    throw new HsmException("Bad data returned. Error while controlling device " + request.DeviceRef);
                 }
 
                 return data.Devices[0];

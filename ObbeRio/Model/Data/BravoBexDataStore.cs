@@ -1060,7 +1060,7 @@ namespace ObbeRio.Model.Data
 				{
 					//Avoid colliding with HSTouch instances because this causes HS
 					//to prompt the user whether or not to continue
-					if((d.Misc & 2097152) != 0)
+					if((d.Misc & (long)EMisc.HIDE_IN_MOBILE) != 0)
 					{
 						continue;
 					}
@@ -1686,9 +1686,7 @@ namespace ObbeRio.Model.Data
 		{
 			try
 			{
-				List<HsEvent> events =  (await BravoBexApi.GetAllEventsAsync(this.ActiveSystem, this.UserData)).Events.OrderBy(e=> e.Name).ToList();
-				
-				return events;
+				return (await BravoBexApi.GetAllEventsAsync(this.ActiveSystem, this.UserData)).Events.OrderBy(e=> e.Name).ToList();
 			}
 			catch(Exception ex)
 			{

@@ -7,29 +7,29 @@ namespace ObbeRio.Model.EventArguments
         public string CameraId { get; set; }
         public string OldCameraId { get; set; }
 
-        public HsmCameraEventArgs(string camera, string oldCamera) : base()
+        public HsmCameraEventArgs(string cameraId, string oldCameraId) : base()
         {
-            if (camera == null || oldCamera == null)
+            if (cameraId == null || oldCameraId == null)
             {
                 IsFaulted = true;
                 InnerException = new Exception("Camera is null");
                 return;
             }
 
-            CameraId = camera;
-            OldCameraId = oldCamera;
+            CameraId = cameraId;
+            OldCameraId = oldCameraId;
         }
 
-        public HsmCameraEventArgs(string camera) : base()
+        public HsmCameraEventArgs(string cameraId) : base()
         {
-            if (camera == null)
+            if (cameraId == null)
             {
                 IsFaulted = true;
                 InnerException = new Exception("Camera is null");
                 return;
             }
 
-            CameraId = camera;
+            CameraId = cameraId;
         }
 
         public HsmCameraEventArgs(string cameraId, Exception exception) : base(exception)

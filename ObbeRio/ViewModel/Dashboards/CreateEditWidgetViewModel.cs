@@ -21,22 +21,22 @@ namespace ObbeRio.ViewModel.Dashboards
         protected static BravoBexDataStore DataStore => BravoBexDataStore.Instance;
         private int WidgetColumn = -1;
         private int WidgetRow = -1;
-        public CreateEditWidgetViewModel(string sourceRef)
+        public CreateEditWidgetViewModel(string widgetId)
         {
             Mode = EWidgetMode.Edit;
-            if (sourceRef.IsEmpty())
+            if (widgetId.IsEmpty())
             {
                 HsLog.Log(this,"sourceRef is empty");
                 return;
             }
-            HsLog.Log(this,"Edit widget activity using widget id:" + sourceRef);
-            if (!DataStore.WidgetMap.ContainsKey(sourceRef))
+            HsLog.Log(this,"Edit widget activity using widget id:" + widgetId);
+            if (!DataStore.WidgetMap.ContainsKey(widgetId))
             {
                 HsLog.Log(this,"No widget that matches that key");
                 Widget = null;
                 return;
             }
-            Widget = DataStore.WidgetMap[sourceRef];
+            Widget = DataStore.WidgetMap[widgetId];
             Dashboard = !DataStore.DashboardMap.ContainsKey(Widget.DashboardId)
                 ? DataStore.DashboardMap.Values.First()
                 : DataStore.DashboardMap[Widget.DashboardId];
@@ -52,13 +52,13 @@ namespace ObbeRio.ViewModel.Dashboards
             DashboardName = Dashboard.Name;
             Widget = new Widget(); 
         } 
-        public static EWidgetType DetermineTypeByDeviceRef(string sourceRef)
+        public static EWidgetType DetermineTypeByDeviceRef(string deviceRef)
         {
-            if (!DataStore.DeviceMap.ContainsKey(sourceRef))
+            if (!DataStore.DeviceMap.ContainsKey(deviceRef))
             {
                 return EWidgetType.Undefined;
             }
-            if (DataStore.DeviceMap[sourceRef].IsThermostat)
+            if (DataStore.DeviceMap[deviceRef].IsThermostat)
             {
                 return EWidgetType.Thermostat;
             }

@@ -7,7 +7,6 @@ using ObbeRio.Model.Widgets;
 using ObbeRio.Util;
 using ObbeRio.ViewModel.Controls;
 using ObbeRio.ViewModel.Devices;
-using Device = ObbeRio.Model.Devices.HsDevice;
 
 namespace ObbeRio.ViewModel.Dashboards
 {
@@ -31,7 +30,7 @@ namespace ObbeRio.ViewModel.Dashboards
         public string WidgetId => Widget.Id;
         public string SourceName { get; set; }  
         public string SourceLocation { get; set; }
-        protected Device PrimaryDevice { get; set; }
+        protected HsDevice PrimaryDevice { get; set; }
         protected string PrimaryDeviceRef { get; set; } = "";
         public DeviceWidget Widget { get; set; }
 

@@ -79,7 +79,7 @@ namespace ObbeRio.ViewModel.Devices
             return Devices[position] as ThermostatViewModel;
         }
 
-        public long GetDeviceRefById(int position)
+        public long GetDeviceRefByPosition(int position)
         {
             try
             {

@@ -331,10 +331,10 @@ namespace ObbeRio.ViewModel.Devices
 
             foreach (ControlPair pair in device.ControlPairs)
             {
-                int temp = pair.ControlLocColumn + pair.ControlLocColumnSpan - 1;
-                if (temp > span)
+                int lastColumn = pair.ControlLocColumn + pair.ControlLocColumnSpan - 1;
+                if (lastColumn > span)
                 {
-                    span = temp;
+                    span = lastColumn;
                 }
             }
 

@@ -50,8 +50,8 @@ namespace ObbeRio.ViewModel.Devices
         public string CoolSetpointLabel { get; set; } = "??";
         public byte[] ModeControlImage { get; set; } = new byte[0];
         public byte[] FanModeControlImage { get; set; } = new byte[0];
-        public ThermostatControlDataAdapterViewModel ModeControlsAdapter { get; }
-        public ThermostatControlDataAdapterViewModel FanModeControlsAdapter { get; }
+        public ThermostatControlDataAdapterViewModel ModeControlsAdapterViewModel { get; }
+        public ThermostatControlDataAdapterViewModel FanModeControlsAdapterViewModel { get; }
 
         public ThermostatViewModel(string deviceRef) : base(deviceRef, false)
         {
@@ -100,12 +100,12 @@ namespace ObbeRio.ViewModel.Devices
             }
             try
             {
-                IList<HsDevice> pHeatSetpoints = AssociatedDevices.Where(d => d.DeviceType.Device_Type == (int)BravoBexDeviceType.RootDeviceType.SetPoint).ToList();
+                IList<HsDevice> setpointDevices = AssociatedDevices.Where(d => d.DeviceType.Device_Type == (int)BravoBexDeviceType.RootDeviceType.SetPoint).ToList();
 
                 // Heat setpoint device
                 try
                 {
-                    HeatSetpointDevice = pHeatSetpoints.First(d => d.DeviceType.Device_SubType == (int) (BravoBexDeviceType.SetPointDeviceSubType.Heat));
+                    HeatSetpointDevice = setpointDevices.First(d => d.DeviceType.Device_SubType == (int) (BravoBexDeviceType.SetPointDeviceSubType.Heat));
                     HeatSetpoint = HeatSetpointDevice.Value;
                     HeatSetpointLabel = "" + HeatSetpointDevice.Value;
                     IsHeatSetpointVisible = true;
@@ -115,7 +115,7 @@ namespace ObbeRio.ViewModel.Devices
                     HsLog.Log(this, e.Message);
                     HeatSetpointDevice = null;
                     // Check control pairs for set point
-                    foreach (var setpoint in pHeatSetpoints)
+                    foreach (var setpoint in setpointDevices)
                     {
                         if (setpoint.ControlPairs.Find(c => (c.ControlUse == ControlUseGroup.HeatSetpoint().ControlUse)) != null)
                         {
@@ -131,7 +131,7 @@ namespace ObbeRio.ViewModel.Devices
                 // Cool setpoint device
                 try
                 {
-                    CoolSetpointDevice = pHeatSetpoints.First(d => d.DeviceType.Device_SubType == (int) (BravoBexDeviceType.SetPointDeviceSubType.Cool));
+                    CoolSetpointDevice = setpointDevices.First(d => d.DeviceType.Device_SubType == (int) (BravoBexDeviceType.SetPointDeviceSubType.Cool));
                     CoolSetpoint = CoolSetpointDevice.Value;
                     CoolSetpointLabel = "" + CoolSetpointDevice.Value;
                     IsCoolSetpointVisible = true;
@@ -141,7 +141,7 @@ namespace ObbeRio.ViewModel.Devices
                     HsLog.Log(this, e.Message);
                     CoolSetpointDevice = null;
                     // Check control pairs for set point
-                    foreach (var setpoint in pHeatSetpoints)
+                    foreach (var setpoint in setpointDevices)
                     {
                         if (setpoint.ControlPairs.Find(c => (c.ControlUse == ControlUseGroup.CoolSetpoint().ControlUse)) != null)
                         {
@@ -166,7 +166,7 @@ namespace ObbeRio.ViewModel.Devices
                 // Mode control device
                 ModeControlDevice = AssociatedDevices.First(d => ((d.DeviceType.Device_Type == (int)(BravoBexDeviceType.RootDeviceType.GeneralListSelect)) && d.HasStatusImage));
                 IsModeControlGridVisible = true;
-                ModeControlsAdapter = new ThermostatControlDataAdapterViewModel(ModeControlDevice.Ref);
+                ModeControlsAdapterViewModel = new ThermostatControlDataAdapterViewModel(ModeControlDevice.Ref);
             }
             catch (InvalidOperationException e)
             {
@@ -179,7 +179,7 @@ namespace ObbeRio.ViewModel.Devices
                 // Fan mode control device
                 FanModeControlDevice = AssociatedDevices.First(d => ((d.DeviceType.Device_Type == 4) && d.HasStatusImage));
                 IsFanModeControlGridVisible = true;
-                FanModeControlsAdapter = new ThermostatControlDataAdapterViewModel(FanModeControlDevice.Ref);
+                FanModeControlsAdapterViewModel = new ThermostatControlDataAdapterViewModel(FanModeControlDevice.Ref);
             }
             catch (InvalidOperationException e)
             {
