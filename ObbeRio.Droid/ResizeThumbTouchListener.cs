@@ -78,9 +78,9 @@ namespace ObbeRio.Droid
                     ResizeContainer.LayoutParameters = containerParams;
                     ResizeContainer.Invalidate();
 
-                    var borderParams2 = new RelativeLayout.LayoutParams(widthOfBox - (Margin * 2), borderLayoutParams.Height);
-                    borderParams2.AddRule(LayoutRules.CenterInParent);
-                    ResizeBorder.LayoutParameters = borderParams2;
+                    var dragBorderParams = new RelativeLayout.LayoutParams(widthOfBox - (Margin * 2), borderLayoutParams.Height);
+                    dragBorderParams.AddRule(LayoutRules.CenterInParent);
+                    ResizeBorder.LayoutParameters = dragBorderParams;
                     ResizeBorder.Invalidate();
                     return true;
                 case MotionEventActions.Up:
@@ -90,7 +90,7 @@ namespace ObbeRio.Droid
                     { newColumn++; }
                     var columnSpanChange = (Widget.Column - newColumn);
                     var pixelWidth = ((Widget.ColumnSpan) * ColumnWidthPixels);
-                    var pixelHeight = (Widget.Column * ColumnWidthPixels);
+                    var pixelLeft = (Widget.Column * ColumnWidthPixels);
 
                     // Check if widget resize is possible
                     if (columnSpanChange != 0)
@@ -106,7 +106,7 @@ namespace ObbeRio.Droid
 
                     // we're releasing the finger, resize the container to one that fits
                     containerParams = new FrameLayout.LayoutParams(pixelWidth + Margin * 2, outerLayoutParams.Height);
-                    containerParams.SetMargins(pixelHeight - Margin, outerLayoutParams.TopMargin, 0, 0);
+                    containerParams.SetMargins(pixelLeft - Margin, outerLayoutParams.TopMargin, 0, 0);
                     ResizeContainer.LayoutParameters = containerParams;
                     ResizeContainer.Invalidate();
                     var borderParams = new RelativeLayout.LayoutParams(pixelWidth, borderLayoutParams.Height);
@@ -145,9 +145,9 @@ namespace ObbeRio.Droid
                     ResizeContainer.LayoutParameters = containerParams;
                     ResizeContainer.Invalidate();
 
-                    var borderParams2 = new RelativeLayout.LayoutParams(borderLayoutParams.Width, heightOfBox - (Margin * 2));
-                    borderParams2.AddRule(LayoutRules.CenterInParent);
-                    ResizeBorder.LayoutParameters = borderParams2;
+                    var dragBorderParams = new RelativeLayout.LayoutParams(borderLayoutParams.Width, heightOfBox - (Margin * 2));
+                    dragBorderParams.AddRule(LayoutRules.CenterInParent);
+                    ResizeBorder.LayoutParameters = dragBorderParams;
                     ResizeBorder.Invalidate();
                     return true;
                 case MotionEventActions.Up:
@@ -156,8 +156,8 @@ namespace ObbeRio.Droid
                     if (move)
                     { newRow++; }
                     var rowSpanChange = (Widget.Row - newRow);
-                    var pixelWidth = ((Widget.RowSpan) * RowHeightPixels);
-                    var pixelHeight = (Widget.Row * RowHeightPixels);
+                    var pixelHeight = ((Widget.RowSpan) * RowHeightPixels);
+                    var pixelTop = (Widget.Row * RowHeightPixels);
 
                     if (rowSpanChange != 0)
                     {
@@ -169,11 +169,11 @@ namespace ObbeRio.Droid
                         }
                     }
 
-                    containerParams = new FrameLayout.LayoutParams(outerLayoutParams.Width, pixelWidth + Margin * 2);
-                    containerParams.SetMargins(outerLayoutParams.LeftMargin, pixelHeight - Margin, 0, 0);
+                    containerParams = new FrameLayout.LayoutParams(outerLayoutParams.Width, pixelHeight + Margin * 2);
+                    containerParams.SetMargins(outerLayoutParams.LeftMargin, pixelTop - Margin, 0, 0);
                     ResizeContainer.LayoutParameters = containerParams;
                     ResizeContainer.Invalidate();
-                    var borderParams = new RelativeLayout.LayoutParams(borderLayoutParams.Width, pixelWidth);
+                    var borderParams = new RelativeLayout.LayoutParams(borderLayoutParams.Width, pixelHeight);
                     borderParams.AddRule(LayoutRules.CenterInParent);
                     ResizeBorder.LayoutParameters = borderParams;
                     ResizeBorder.Invalidate();
@@ -205,9 +205,9 @@ namespace ObbeRio.Droid
                     ResizeContainer.LayoutParameters = containerParams;
                     ResizeContainer.Invalidate();
 
-                    var borderParams2 = new RelativeLayout.LayoutParams(widthOfBox - (Margin * 2), borderLayoutParams.Height);
-                    borderParams2.AddRule(LayoutRules.CenterInParent);
-                    ResizeBorder.LayoutParameters = borderParams2;
+                    var dragBorderParams = new RelativeLayout.LayoutParams(widthOfBox - (Margin * 2), borderLayoutParams.Height);
+                    dragBorderParams.AddRule(LayoutRules.CenterInParent);
+                    ResizeBorder.LayoutParameters = dragBorderParams;
                     ResizeBorder.Invalidate();
                     return true;
                 case MotionEventActions.Up:
@@ -264,36 +264,36 @@ namespace ObbeRio.Droid
                     ResizeContainer.LayoutParameters = containerParams;
                     ResizeContainer.Invalidate();
 
-                    var borderParams2 = new RelativeLayout.LayoutParams(borderLayoutParams.Width, heightOfBox - (Margin * 2));
-                    borderParams2.AddRule(LayoutRules.CenterInParent);
-                    ResizeBorder.LayoutParameters = borderParams2;
+                    var dragBorderParams = new RelativeLayout.LayoutParams(borderLayoutParams.Width, heightOfBox - (Margin * 2));
+                    dragBorderParams.AddRule(LayoutRules.CenterInParent);
+                    ResizeBorder.LayoutParameters = dragBorderParams;
                     ResizeBorder.Invalidate();
                     return true;
                 case MotionEventActions.Up:
-                    var newHotRow = ResizeContainer.Bottom / RowHeightPixels;
+                    var newRow = ResizeContainer.Bottom / RowHeightPixels;
                     var move = ResizeContainer.Bottom % RowHeightPixels < (RowHeightPixels / 2) ? false : true;
                     if (move)
-                    { newHotRow++; }
+                    { newRow++; }
 
-                    var rowSpanChange = (Widget.Row + Widget.RowSpan) - newHotRow;
+                    var rowSpanChange = (Widget.Row + Widget.RowSpan) - newRow;
                     var newRowSpan = Widget.RowSpan - rowSpanChange;
 
-                    var pixelWidth = ((Widget.RowSpan) * RowHeightPixels);
+                    var pixelHeight = ((Widget.RowSpan) * RowHeightPixels);
                     if (rowSpanChange != 0)
                     {
                         if (CanResizeInCellMethod(Widget.Id, Widget.Column, Widget.Row, Widget.ColumnSpan, newRowSpan))
                         {
                             ResizeWidgetMethod(Widget.Id, Widget.Column, Widget.Row, Widget.ColumnSpan, newRowSpan);
-                            pixelWidth = newRowSpan * RowHeightPixels;
+                            pixelHeight = newRowSpan * RowHeightPixels;
                             return true;
                         }
                     }
 
-                    containerParams = new FrameLayout.LayoutParams(outerLayoutParams.Width, pixelWidth + Margin * 2);
+                    containerParams = new FrameLayout.LayoutParams(outerLayoutParams.Width, pixelHeight + Margin * 2);
                     containerParams.SetMargins(outerLayoutParams.LeftMargin, outerLayoutParams.TopMargin, 0, 0);
                     ResizeContainer.LayoutParameters = containerParams;
                     ResizeContainer.Invalidate();
-                    var borderParams = new RelativeLayout.LayoutParams(borderLayoutParams.Width, pixelWidth);
+                    var borderParams = new RelativeLayout.LayoutParams(borderLayoutParams.Width, pixelHeight);
                     borderParams.AddRule(LayoutRules.CenterInParent);
                     ResizeBorder.LayoutParameters = borderParams;
                     ResizeBorder.Invalidate();

@@ -31,10 +31,10 @@ namespace ObbeRio.Droid.CameraDetails
 		private View ControlLayout;
 		private CameraDetailsViewModel ViewModel;
 
-		public static Intent NewInstance(Context context, string cameraRef)
+		public static Intent NewInstance(Context context, string cameraId)
 		{
 			var intent = new Intent(context, typeof(CameraDetailsActivity));
-			intent.PutExtra(KEY_CAMERA_ID, cameraRef);
+			intent.PutExtra(KEY_CAMERA_ID, cameraId);
 			return intent;
 		}
 

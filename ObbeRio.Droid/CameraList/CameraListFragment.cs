@@ -61,16 +61,16 @@ namespace ObbeRio.Droid.CameraList
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, 
             Bundle savedInstanceState)
         {
-            View layout = inflater.Inflate(Resource.Layout.CameraListFragment, container, false);
+            View fragmentLayout = inflater.Inflate(Resource.Layout.CameraListFragment, container, false);
 
-            ProgressBar = layout.FindViewById<ProgressBar>(Resource.Id.ProgressBarCameraList);
-            Layout = layout.FindViewById<CoordinatorLayout>(Resource.Id.LayoutCameraList);
-            Toolbar = layout.FindViewById<Toolbar>(Resource.Id.ToolbarCameraList);
+            ProgressBar = fragmentLayout.FindViewById<ProgressBar>(Resource.Id.ProgressBarCameraList);
+            Layout = fragmentLayout.FindViewById<CoordinatorLayout>(Resource.Id.LayoutCameraList);
+            Toolbar = fragmentLayout.FindViewById<Toolbar>(Resource.Id.ToolbarCameraList);
             Toolbar.InflateMenu(Resource.Menu.CameraListFragmentMenu);
             Toolbar.SetNavigationIcon(Resource.Drawable.baseline_menu_24);
             Toolbar.Title = "Cameras";
-            Recycler = layout.FindViewById<RecyclerView>(Resource.Id.RecyclerCameraList);
-            LayoutManager = new Droid.Util.NpaGridLayoutManager(layout.Context, 2);
+            Recycler = fragmentLayout.FindViewById<RecyclerView>(Resource.Id.RecyclerCameraList);
+            LayoutManager = new Droid.Util.NpaGridLayoutManager(fragmentLayout.Context, 2);
             Recycler.SetLayoutManager(LayoutManager);
 
             // Give the list a nice animation
@@ -84,7 +84,7 @@ namespace ObbeRio.Droid.CameraList
             Adapter = new CameraAdapter();
             Recycler.SetAdapter(Adapter);
 
-            return layout;
+            return fragmentLayout;
         }
 
         public override void OnStart()

@@ -66,10 +66,10 @@ namespace ObbeRio.Droid.Dashboard
                         var inSampleSize = 1;
                         if (imageOptions.OutHeight > 128 || imageOptions.OutWidth > 128)
                         {
-                            var heightRatio = imageOptions.OutHeight / 2;
-                            var widthRatio = imageOptions.OutWidth / 2;
+                            var halfHeight = imageOptions.OutHeight / 2;
+                            var halfWidth = imageOptions.OutWidth / 2;
 
-                            while ((heightRatio / inSampleSize) >= 128 && (widthRatio / inSampleSize) >= 128)
+                            while ((halfHeight / inSampleSize) >= 128 && (halfWidth / inSampleSize) >= 128)
                             {
                                 inSampleSize = inSampleSize * 2;
                             }
@@ -78,8 +78,8 @@ namespace ObbeRio.Droid.Dashboard
                         imageOptions.InSampleSize = inSampleSize;
                         imageOptions.InJustDecodeBounds = false;
 
-                        var bitmapOldImage = new Android.Graphics.Drawables.BitmapDrawable(Layout.Context.Resources, BitmapFactory.DecodeByteArray(ViewModel.Snapshot, 0, ViewModel.Snapshot.Length, imageOptions));
-                        var roundedImage = RoundedBitmapDrawableFactory.Create(View.Context.Resources, bitmapOldImage.Bitmap);
+                        var snapshotDrawable = new Android.Graphics.Drawables.BitmapDrawable(Layout.Context.Resources, BitmapFactory.DecodeByteArray(ViewModel.Snapshot, 0, ViewModel.Snapshot.Length, imageOptions));
+                        var roundedImage = RoundedBitmapDrawableFactory.Create(View.Context.Resources, snapshotDrawable.Bitmap);
                         roundedImage.CornerRadius = 12;
                         ImageSnapshot.Post(() => { ImageSnapshot.SetImageDrawable(roundedImage); });
                     }

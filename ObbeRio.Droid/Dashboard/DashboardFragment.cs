@@ -233,7 +233,7 @@ namespace ObbeRio.Droid.Dashboard
         private void OnWidgetDrag(object sender, WidgetEventArgs e)
         {
             var widget = ViewModel.GetWidgetById(e.WidgetId);
-            var clickedView = WidgetViews[e.WidgetId].View as View;
+            var clickedView = WidgetViews[e.WidgetId].View;
 
             PopupMenu?.Dismiss();
 
@@ -325,7 +325,7 @@ namespace ObbeRio.Droid.Dashboard
             {
                 if (deviceWidget.Type == EWidgetType.Thermostat)
                 {
-                    StartActivity(DeviceDetail.DeviceDetailActivity.NewInstance(Activity, (deviceWidget.Device as BravoBexDevice).Ref));
+                    StartActivity(DeviceDetail.DeviceDetailActivity.NewInstance(Activity, deviceWidget.Device.Ref));
                     return;
                 }
 
@@ -455,7 +455,7 @@ namespace ObbeRio.Droid.Dashboard
             var shadowBuilder = new WidgetDragShadowBuilder(ViewModel.ColumnWidthPixels, ViewModel.RowHeightPixels, clickedView);
 
             IsDragging = true;
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 clickedView.StartDragAndDrop(data, shadowBuilder, null, 0);
             }

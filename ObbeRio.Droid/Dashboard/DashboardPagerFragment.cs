@@ -27,12 +27,10 @@ namespace ObbeRio.Droid.Dashboard
     {
         public static DashboardPagerFragment NewInstance(Action openDrawerAction)
         {
-            DashboardPagerFragment dashboardFragment = new DashboardPagerFragment()
+            return new DashboardPagerFragment()
             {
                 OpenDrawerAction = openDrawerAction
             };
-
-            return dashboardFragment;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -107,7 +105,7 @@ namespace ObbeRio.Droid.Dashboard
             Layout.Post(() => ProgressBar.Visibility = ViewStates.Gone);
 
             Util.HsLog.Log(this, "Dashboard data refreshed");
-            int selectedTabId = 0;
+            int selectedTabPosition = 0;
 
             Util.HsLog.Log(this, "Refreshing tabs");
 
@@ -129,12 +127,12 @@ namespace ObbeRio.Droid.Dashboard
                 if (ViewModel.SelectedDashboard.Id == dashboard.Id)
                 {
                     Util.HsLog.Log(this, "Setting current item to position " + x);
-                    selectedTabId = x;
+                    selectedTabPosition = x;
                 }
             }
 
             CurrentLoadingDashboardTab = null;
-            Layout.Post(() => DashboardList?.GetTabAt(selectedTabId).Select());
+            Layout.Post(() => DashboardList?.GetTabAt(selectedTabPosition).Select());
         }
 
         void OnNewDashboardClick(object sender, EventArgs e)
@@ -408,8 +406,7 @@ namespace ObbeRio.Droid.Dashboard
 
             public override Java.Lang.ICharSequence GetPageTitleFormatted(int position)
             {
-                Java.Lang.ICharSequence title = new Java.Lang.String(Dashboards[position].Name.ToUpper());
-                return title;
+                return new Java.Lang.String(Dashboards[position].Name.ToUpper());
             }
 
             public string GetDashboardIdByPosition(int position)

@@ -124,8 +124,7 @@ namespace ObbeRio.Droid.DashboardCreateEdit
                     deleteDashboardDialog.SetNegativeButton("NO", (send, args) => {
                         // Do nothing
                     });
-                    var deleteDialog = deleteDashboardDialog.Create();
-                    deleteDialog.Show();
+                    deleteDashboardDialog.Create().Show();
                     return true;
             }
             return base.OnOptionsItemSelected(item);

@@ -50,14 +50,13 @@ namespace ObbeRio.Droid.Data
                 if (!deviceFile.Exists())
                     throw new FileNotFoundException();
 
-                var csvSize = (int)deviceFile.Length();
-                var bytes = new byte[csvSize];
+                var jsonSize = (int)deviceFile.Length();
+                var bytes = new byte[jsonSize];
                 var fs = new FileInputStream(deviceFile);
                 fs.Read(bytes);
                 fs.Close();
 
-                var deviceCsv = Encoding.ASCII.GetString(bytes);
-                return deviceCsv;
+                return Encoding.ASCII.GetString(bytes);
             }
             catch (Exception e)
             {
@@ -184,8 +183,7 @@ namespace ObbeRio.Droid.Data
                 fs.Read(bytes);
                 fs.Close();
 
-                var systemCsv = Encoding.ASCII.GetString(bytes);
-                return systemCsv;
+                return Encoding.ASCII.GetString(bytes);
             }
             catch (Exception e)
             {
@@ -246,8 +244,7 @@ namespace ObbeRio.Droid.Data
                 fs.Read(bytes);
                 fs.Close();
 
-                var eventCsv = Encoding.ASCII.GetString(bytes);
-                return eventCsv;
+                return Encoding.ASCII.GetString(bytes);
             }
             catch (Exception e)
             {
@@ -308,8 +305,7 @@ namespace ObbeRio.Droid.Data
                 fs.Read(bytes);
                 fs.Close();
 
-                var eventCsv = Encoding.ASCII.GetString(bytes);
-                return eventCsv;
+                return Encoding.ASCII.GetString(bytes);
             }
             catch (Exception e)
             {

@@ -186,8 +186,7 @@ namespace ObbeRio.Droid.DeviceDetail
 
         private void OnPrimaryClick(object sender, EventArgs args)
         {
-            DeviceSelectDialog dialog = DeviceSelectDialog.NewInstance(DeviceRef, this);
-            dialog.Show(SupportFragmentManager, DEVICE_SELECT_DIALOG_TAG);
+            DeviceSelectDialog.NewInstance(DeviceRef, this).Show(SupportFragmentManager, DEVICE_SELECT_DIALOG_TAG);
         }
 
         public void OnSelectDevice(string deviceRef)

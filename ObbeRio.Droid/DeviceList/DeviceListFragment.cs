@@ -48,9 +48,7 @@ namespace ObbeRio.Droid.DeviceList
 
 		public static DeviceListFragment NewInstance(Action openDrawerAction)
 		{
-			DeviceListFragment fragment = new DeviceListFragment { OpenDrawerAction = openDrawerAction };
-
-			return fragment;
+			return new DeviceListFragment { OpenDrawerAction = openDrawerAction };
 		}
 
 		private DeviceAdapter Adapter = new DeviceAdapter();
@@ -360,12 +358,12 @@ namespace ObbeRio.Droid.DeviceList
 					.SetPositiveButton("RESPOND", (send, args) =>
 					{
 						// first step is to attempt to initialize a speech to text activity
-						Intent i = new Intent(RecognizerIntent.ActionRecognizeSpeech);
+						Intent speechIntent = new Intent(RecognizerIntent.ActionRecognizeSpeech);
 
 						try
 						{
 							// Initiate activity
-							StartActivityForResult(i, SPEECH_REQUEST_OK);
+							StartActivityForResult(speechIntent, SPEECH_REQUEST_OK);
 						}
 						catch (Exception e)
 						{
@@ -435,10 +433,10 @@ namespace ObbeRio.Droid.DeviceList
 							return true;
 						}
 
-						Intent i = new Intent(RecognizerIntent.ActionRecognizeSpeech);
+						Intent speechIntent = new Intent(RecognizerIntent.ActionRecognizeSpeech);
 						try
 						{
-							StartActivityForResult(i, SPEECH_REQUEST_OK);
+							StartActivityForResult(speechIntent, SPEECH_REQUEST_OK);
 						}
 						catch (Exception e)
 						{

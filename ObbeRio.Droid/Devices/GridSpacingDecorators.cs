@@ -40,10 +40,10 @@ namespace ObbeRio.Droid.Devices
         {
             int spanCount = ((GridLayoutManager) layoutManager).SpanCount;
             int rowCount = itemCount / spanCount;
-            int mod = position % spanCount;
+            int column = position % spanCount;
 
-            outRect.Left = Spacing - mod * Spacing / spanCount;
-            outRect.Right = (mod + 1) * Spacing / spanCount;
+            outRect.Left = Spacing - column * Spacing / spanCount;
+            outRect.Right = (column + 1) * Spacing / spanCount;
 
             if (position == itemCount - 1 || itemCount - position >= spanCount)
             {
@@ -75,10 +75,10 @@ namespace ObbeRio.Droid.Devices
         {
             int spanCount = ((GridLayoutManager) layoutManager).SpanCount;
             int rowCount = itemCount / spanCount;
-            int mod = position % spanCount;
+            int column = position % spanCount;
 
-            outRect.Left = Spacing - mod * Spacing / spanCount;
-            outRect.Right = (mod + 1) * Spacing / spanCount;
+            outRect.Left = Spacing - column * Spacing / spanCount;
+            outRect.Right = (column + 1) * Spacing / spanCount;
 
             if (position == itemCount - 1 || itemCount - position >= spanCount)
             {

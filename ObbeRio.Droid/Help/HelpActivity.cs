@@ -45,7 +45,7 @@ namespace ObbeRio.Droid.Help
             version.Text = ViewModel.ActiveSystem.SystemVersion;
 
             var license = FindViewById<TextView>(Resource.Id.License);
-            license.Text = ((BravoBexSystem)ViewModel.ActiveSystem).License;
+            license.Text = ViewModel.ActiveSystem.License;
         }
     }
 }

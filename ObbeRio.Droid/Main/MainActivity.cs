@@ -198,7 +198,7 @@ namespace ObbeRio.Droid.Main
                                    Commit();
             _drawerLayout.Post(() =>
             {
-                ClearSideNavManuChecks();
+                ClearSideNavMenuChecks();
                 _sideNavigationMenu.SetCheckedItem(Resource.Id.nav_dashboard);
             });
         }
@@ -213,7 +213,7 @@ namespace ObbeRio.Droid.Main
                                    Commit();
             _drawerLayout.Post(() => 
             {
-                ClearSideNavManuChecks();
+                ClearSideNavMenuChecks();
                 _sideNavigationMenu.SetCheckedItem(Resource.Id.nav_device_list);
             });
         }
@@ -228,7 +228,7 @@ namespace ObbeRio.Droid.Main
                                    Commit();
             _drawerLayout.Post(() =>
             {
-                ClearSideNavManuChecks();
+                ClearSideNavMenuChecks();
                 _sideNavigationMenu.SetCheckedItem(Resource.Id.nav_event_list);
             });
         }
@@ -243,7 +243,7 @@ namespace ObbeRio.Droid.Main
                                    Commit();
             _drawerLayout.Post(() =>
             {
-                ClearSideNavManuChecks();
+                ClearSideNavMenuChecks();
                 _sideNavigationMenu.SetCheckedItem(Resource.Id.nav_camera_list);
             });
         }
@@ -276,7 +276,7 @@ namespace ObbeRio.Droid.Main
             {
                 var dialog = new Android.Support.V7.App.AlertDialog.Builder(this);
 
-                ((View) _drawerLayout).Post(() =>
+                _drawerLayout.Post(() =>
                 {
                     dialog.SetTitle("Continue?").
                            SetMessage("You are connected to this system by IP.  This will log you out so you can connect to a different system.").
@@ -330,7 +330,7 @@ namespace ObbeRio.Droid.Main
                                    Commit();
         }
 
-        private void ClearSideNavManuChecks()
+        private void ClearSideNavMenuChecks()
         {
             for (var i = 0; i < _sideNavigationMenu.Menu.Size(); ++i)
             {

@@ -35,8 +35,7 @@ namespace ObbeRio.Droid.SystemSelect
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.system_list_row, parent, false);
-            var vh = new SystemViewHolder(itemView, OnSystemClick);
-            return vh;
+            return new SystemViewHolder(itemView, OnSystemClick);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -104,11 +103,10 @@ namespace ObbeRio.Droid.SystemSelect
 
         public static SystemSelectDialog NewInstance(ISystemSelectDialogListener listener)
         {
-            var dialog = new SystemSelectDialog
+            return new SystemSelectDialog
             {
                 Listener = listener
             };
-            return dialog;
         }
 
         public static SystemSelectDialog NewInstance(ISystemSelectDialogListener listener, SystemList systemList, string defaultSystem)

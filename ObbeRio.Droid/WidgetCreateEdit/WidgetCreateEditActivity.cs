@@ -274,7 +274,7 @@ namespace ObbeRio.Droid.WidgetCreateEdit
             }
         }
 
-        void OnSnackbarClose(View obj)
+        void OnSnackbarClose(View view)
         {
             Finish();
         }

@@ -52,22 +52,21 @@ namespace ObbeRio.Droid.Devices.Data
 
         public override void OnBindViewHolder(Android.Support.V7.Widget.RecyclerView.ViewHolder holder, int position)
         {
-            AssociatedStatusBarDeviceViewHolder statusBarDevice;
-            if ((statusBarDevice = holder as AssociatedStatusBarDeviceViewHolder) != null)
+            if (holder is AssociatedStatusBarDeviceViewHolder statusBarDevice)
             {
-                statusBarDevice?.SetViewModel(ViewModel.Devices[position]);
+                statusBarDevice.SetViewModel(ViewModel.Devices[position]);
             }
             else
             {
-                if ((holder as AssociatedControlDeviceViewHolder) is AssociatedControlDeviceViewHolder controlDevice)
+                if (holder is AssociatedControlDeviceViewHolder controlDevice)
                 {
-                    controlDevice?.SetViewModel(ViewModel.Devices[position]);
+                    controlDevice.SetViewModel(ViewModel.Devices[position]);
                 }
                 else
                 {
-                    if ((holder as AssociatedDefaultDeviceViewHolder) is AssociatedDefaultDeviceViewHolder device)
+                    if (holder is AssociatedDefaultDeviceViewHolder device)
                     {
-                        device?.SetViewModel(ViewModel.Devices[position]);
+                        device.SetViewModel(ViewModel.Devices[position]);
                     }
                 }
             }

@@ -105,8 +105,7 @@ namespace ObbeRio.Droid.Devices.Data
             {
                 if (holder is DeviceViewHolder deviceHolder)
                 {
-                    var deviceViewModel = ViewModel.Devices[position];
-                    deviceHolder.SetDeviceViewModel(deviceViewModel);
+                    deviceHolder.SetDeviceViewModel(ViewModel.Devices[position]);
                     return;
                 }
 

@@ -68,9 +68,9 @@ namespace ObbeRio.Droid.Devices.Data
                 case Resource.Layout.HsCtrlInput:
                     return new InputControlViewHolder(itemView);
                 case Resource.Layout.HsCtrlColorPicker:
-                    var controlViewHolder = new ColorPickerControlViewHolder(itemView);
-                    controlViewHolder.ShowColorPicker += OnShowColorPicker;
-                    return controlViewHolder;
+                    var colorPickerViewHolder = new ColorPickerControlViewHolder(itemView);
+                    colorPickerViewHolder.ShowColorPicker += OnShowColorPicker;
+                    return colorPickerViewHolder;
                 default:
                     return new UnusedControlViewHolder(itemView);
             }

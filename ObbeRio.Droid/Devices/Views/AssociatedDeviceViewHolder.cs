@@ -157,18 +157,18 @@ namespace ObbeRio.Droid.Devices.Views
                     //the bitmap from decode byte did not fail
                     if (!t.IsFaulted)
                     {
-                        int samp = 1;
+                        int imageScale = 1;
                         if (options.OutHeight > 64 || options.OutWidth > 64)
                         {
-                            int halfH = options.OutHeight / 2;
-                            int halfW = options.OutWidth / 2;
-                            while (halfH / samp >= 64 && halfW / samp >= 64)
+                            int halfHeight = options.OutHeight / 2;
+                            int halfWidth = options.OutWidth / 2;
+                            while (halfHeight / imageScale >= 64 && halfWidth / imageScale >= 64)
                             {
-                                samp *= 2;
+                                imageScale *= 2;
                             }
                         }
 
-                        options.InSampleSize = samp;
+                        options.InSampleSize = imageScale;
                         options.InJustDecodeBounds = false;
 
                         try
@@ -177,7 +177,7 @@ namespace ObbeRio.Droid.Devices.Views
                                 Android.Graphics.BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length,
                                     options));
                             this.Log("Setting image for " + ViewModel.PrimaryDeviceRef + " | " +
-                                     ((BravoBexDevice) ViewModel.PrimaryDevice).StatusImage);
+                                     ViewModel.PrimaryDevice.StatusImage);
 
                             View.Post(() =>
                             {

@@ -217,9 +217,7 @@ namespace ObbeRio.Droid.Devices.Views
 
                 var adapter = new DeviceControlAdapter(ViewModel.ControlsAdapterViewModel);
 
-                var spanSizeLookup = new ControlSpanSizeLookup(adapter);
-
-                layoutManager.SetSpanSizeLookup(spanSizeLookup);
+                layoutManager.SetSpanSizeLookup(new ControlSpanSizeLookup(adapter));
 
                 adapter.ShowColorPicker += (sender, args) =>
                 {
@@ -488,21 +486,21 @@ namespace ObbeRio.Droid.Devices.Views
 
                     var bitmapPalette = Android.Support.V7.Graphics.Palette.From(image.Bitmap).Generate();
 
-                    var borderColor = new Color(bitmapPalette.GetVibrantColor(0));
+                    var borderColor = new Color(bitmapPalette.GetVibrantColor(Color.Transparent));
 
                     if (borderColor == Color.Transparent)
                     {
-                        borderColor = new Color(bitmapPalette.GetDarkVibrantColor(0));
+                        borderColor = new Color(bitmapPalette.GetDarkVibrantColor(Color.Transparent));
                     }
 
                     if (borderColor == Color.Transparent)
                     {
-                        borderColor = new Color(bitmapPalette.GetMutedColor(0));
+                        borderColor = new Color(bitmapPalette.GetMutedColor(Color.Transparent));
                     }
 
                     if (borderColor == Color.Transparent)
                     {
-                        borderColor = new Color(bitmapPalette.GetLightVibrantColor(0));
+                        borderColor = new Color(bitmapPalette.GetLightVibrantColor(Color.Transparent));
                     }
                     
                     HsLog.Log(this, $"Setting image on device {ViewModel.DeviceRef}");

@@ -60,8 +60,7 @@ namespace ObbeRio.Droid.Devices.Views
                 }
             });
 
-            var dialog = dialogBuilder.Create();
-            dialog.Show();
+            dialogBuilder.Create().Show();
         }
     }
 }

@@ -407,9 +407,7 @@ namespace ObbeRio.Droid.Devices.Views
             }
 
             var options = new BitmapFactory.Options {InJustDecodeBounds = true};
-            var t1 = BitmapFactory.DecodeByteArrayAsync(imageBytes, 0, imageBytes.Length, options);
-
-            t1.ContinueWith(t =>
+            BitmapFactory.DecodeByteArrayAsync(imageBytes, 0, imageBytes.Length, options).ContinueWith(t =>
             {
                 int scale = 1;
                 if (options.OutHeight > 64 || options.OutWidth > 64)
@@ -448,9 +446,7 @@ namespace ObbeRio.Droid.Devices.Views
             }
 
             var options = new BitmapFactory.Options {InJustDecodeBounds = true};
-            var t1 = BitmapFactory.DecodeByteArrayAsync(imageBytes, 0, imageBytes.Length, options);
-
-            t1.ContinueWith(t =>
+            BitmapFactory.DecodeByteArrayAsync(imageBytes, 0, imageBytes.Length, options).ContinueWith(t =>
             {
                 int scale = 1;
                 if (options.OutHeight > 64 || options.OutWidth > 64)

@@ -168,13 +168,13 @@ namespace ObbeRio.Droid.WidgetCreateEdit
 
         public override Widget GetWidgetData()
         {
-            ((ThermostatWidgetViewModel)ViewModel).Widget.Name = InputName.Text;
+            ViewModel.Widget.Name = InputName.Text;
 
             ViewModel.Widget.Location1 = InputLocation1.Text;
             ViewModel.Widget.Location2 = InputLocation2.Text;
 
-            ((ThermostatWidgetViewModel)ViewModel).Widget.ShowName = CheckName.Checked;
-            ((ThermostatWidgetViewModel)ViewModel).Widget.ShowStatusImage = CheckImageStatus.Checked;
+            ViewModel.Widget.ShowName = CheckName.Checked;
+            ViewModel.Widget.ShowStatusImage = CheckImageStatus.Checked;
             ViewModel.Widget.ShowStatusText = CheckTextStatus.Checked;
             ViewModel.Widget.ShowLocation1 = CheckLocation1.Checked;
             ViewModel.Widget.ShowLocation2 = CheckLocation2.Checked;
