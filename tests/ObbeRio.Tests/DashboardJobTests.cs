@@ -12,7 +12,7 @@ using Xunit;
 namespace ObbeRio.Tests
 {
     /// <summary>
-    /// Jobs 5 and 6: dashboards and their widgets, through the app's screens
+    /// Dashboards and their widgets, through the app's screens
     /// </summary>
     [Collection("DataStore")]
     public class DashboardJobTests

@@ -13,7 +13,7 @@ using Xunit;
 namespace ObbeRio.Tests
 {
     /// <summary>
-    /// Jobs 7 to 9: device list, device control, device detail
+    /// The device list, device control, device detail
     /// </summary>
     [Collection("DataStore")]
     public class DeviceJobTests

@@ -13,7 +13,7 @@ using Xunit;
 namespace ObbeRio.Tests
 {
     /// <summary>
-    /// Jobs 10 to 12: events, cameras, voice command
+    /// Events, cameras, voice command
     /// </summary>
     [Collection("DataStore")]
     public class EventCameraVoiceJobTests

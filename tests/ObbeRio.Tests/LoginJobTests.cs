@@ -13,7 +13,7 @@ using Xunit;
 namespace ObbeRio.Tests
 {
     /// <summary>
-    /// Jobs 1 to 4: start, MyHS login, direct login, main screen
+    /// Start, MyHS login, direct login, main screen
     /// </summary>
     [Collection("DataStore")]
     public class LoginJobTests
